@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+
+namespace CalvoMex.DRM {
+    public class Enums {
+        public static Dictionary<Product, Type> ProductFeature = new Dictionary<Product, Type>() {
+            {Product.Audit, typeof(AuditFeature)},
+            {Product.EzSlam, typeof(SlamFeature)},
+            {Product.PL5, typeof(Pl5Feature)},
+            {Product.EZ3D, typeof(EZ3DFeature)},
+            {Product.EZMotion, typeof(MotionFeature)},
+            {Product.EZMatix, typeof(MatixFeature)},
+            {Product.EZTools, typeof(EZToolFeature)},
+            {Product.EZAnything, typeof(EZAnythingFeature)}
+        };
+        public static string GetFeatureName(Product product, int feature) {
+            switch (product) {
+                case Product.Audit:
+                    return ((AuditFeature)feature).ToString();
+                case Product.EzSlam:
+                    return ((SlamFeature)feature).ToString();
+                case Product.PL5:
+                    return ((Pl5Feature)feature).ToString();
+                case Product.EZ3D:
+                    return ((EZ3DFeature)feature).ToString();
+                case Product.EZMotion:
+                    return ((MotionFeature)feature).ToString();
+                case Product.EZMatix:
+                    return ((MatixFeature)feature).ToString();
+                case Product.EZTools:
+                    return ((EZToolFeature)feature).ToString();
+                case Product.EZAnything:
+                    return ((EZAnythingFeature)feature).ToString();
+                default:
+                    throw new ArgumentOutOfRangeException("product", product, null);
+            }
+        }
+    }
+}

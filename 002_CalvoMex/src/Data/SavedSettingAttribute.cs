@@ -1,0 +1,8 @@
+using System;
+
+namespace CalvoMex.Data
+{
+	public class SavedSettingAttribute : Attribute
+	{
+	}
+}

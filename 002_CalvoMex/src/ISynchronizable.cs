@@ -1,0 +1,9 @@
+namespace CalvoMex
+{
+   using System.Threading;
+
+   public interface ISynchronizable
+   {
+      SynchronizationContext SynchronizationContext { get; }
+   }
+}

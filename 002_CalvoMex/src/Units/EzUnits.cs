@@ -1,0 +1,8 @@
+namespace CalvoMex.Units
+{
+    public enum EzUnits
+    {
+        FirstUnit, SecondUnit, ThirdUnit, FourthUnit, FifthUnit, SixthUnit
+    }
+
+}
