@@ -15,7 +15,8 @@ namespace CalvoMex.DRM
         EZMotion,
         EZMatix,
         EZTools,
-        EZAnything
+        EZAnything,
+        EZVII = Audit
     }
 
     #region Scopes
@@ -25,10 +26,26 @@ namespace CalvoMex.DRM
     /// </summary>
     public enum AuditFeature
     {
+        NONE = -1,
         Base,
         Database,
         Multidevice,
-        Download
+        Download,
+        AUDIT = Base,
+        AuditBasic = Base,
+        EZ_AUDIT_CORE = Base,
+        DataStorage = Database,
+        EZ_AUDIT_DOORS = Database,
+        Vehicles = Database,
+        CarDoor = Database,
+        DualDoor = Database,
+        ezLock = Database,
+        multipleDevices = Multidevice,
+        dataCollection = Download,
+        ExportReports = Download,
+        Graphs = Download,
+        EZGraph = Download,
+        EZ_AUDIT_OPTIONAL_GRAPHS = Download
     }
 
     /// <summary>

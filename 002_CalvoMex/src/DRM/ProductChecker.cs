@@ -4,8 +4,6 @@ using DevExpress.XtraPrinting.Native;
 using CalvoMex.Data;
 using CalvoMex.Debugging;
 using CalvoMex.Utils;
-using HaspLicense;
-using NewEnums;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -340,7 +338,7 @@ namespace CalvoMex.DRM
             }
 
 
-            if (ProductStatus != EzKey.EzKeyStatus.Ok && ProductStatus != EzKey.EzKeyStatus.TimeNearExpire && ProductStatus != EzKey.EzKeyStatus.UseNearExpired && productFeatures.Count > 1)
+            if (ProductStatus != EzKey.EzKeyStatus.Ok && ProductStatus != EzKey.EzKeyStatus.TimeNearExpire && ProductStatus != EzKey.EzKeyStatus.UseNearExpired && productFeatures.Count > 0)
             {
                 productFeatures = new List<int>(0);
             }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Core;
-using DevExpress.XtraPrinting.Native.LayoutAdjusting;
 using CalvoMex;
 using CalvoMex.Units;
 using MoreLinq;

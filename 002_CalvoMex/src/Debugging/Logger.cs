@@ -11,7 +11,7 @@ namespace CalvoMex.Debugging
 	{
 		public static object LogLock = new Object();
 
-		public static void Log(string message, LogType type, Exception ex = null)
+		public static void Log(string message, LogType type = LogType.Info, Exception ex = null)
 		{
 			string file = Path.Combine(Settings.CalvoMexLoggingPath, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
 

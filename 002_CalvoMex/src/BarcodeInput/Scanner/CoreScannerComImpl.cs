@@ -24,6 +24,12 @@ namespace CalvoMex.BarcodeInput.Scanner
 
       #endregion // Events
 
+      public CoreScannerComImpl()
+      {
+         this._cCoreScanner = new CCoreScannerClass();
+         this._cCoreScanner.BarcodeEvent += this.CCoreScannerOnBarcodeEvent;
+      }
+
       #region Methods
 
       private void ValidateStatus(ScannerStatus status)

@@ -5,7 +5,9 @@ namespace CalvoMex.BarcodeInput.Scanner
 {
 	public class Toughbook_wrapper
     {
-		[DllImport("Toughbook_DotNET.dll", EntryPoint = "GetBarcodeDevices", CallingConvention = CallingConvention.Cdecl,CharSet = CharSet.Auto)]
-		public static extern BarcodeScanner[] GetBCRDevices();
+		public static Panasonic.Toughbook.BCR.BarcodeScanner[] GetBCRDevices()
+		{
+			return Panasonic.Toughbook.BCR.BarcodeScanner.GetBarcodeDevices();
+		}
     }
 }

@@ -25,6 +25,21 @@ namespace CalvoMex.BarcodeInput.Scanner
             set;
         }
 
+        public ZebraScannerManager()
+        {
+            _cCoreScannerClass = new CoreScanner.CCoreScannerClass();
+            _cCoreScannerClass.BarcodeEvent += MotorolaBarcodeScanned;
+            ApiOpen = OpenApi(ScannerTypes.All);
+
+            toughScanners = Toughbook_wrapper.GetBCRDevices();
+            foreach (Panasonic.Toughbook.BCR.BarcodeScanner b in toughScanners)
+            {
+                b.DataReceived += PanasonicBarcodeScanned;
+                b.Initialize();
+                b.Enable();
+            }
+        }
+
         /// <param name="scannerType">Bar code scanner type.</param>
         private bool OpenApi(ScannerTypes scannerType)
         {

@@ -140,8 +140,8 @@ namespace CalvoMex.UI.Windows
 
         private void UpdateUI()
         {
-            expirationValue.Foreground = instancesNumberValue.Foreground = deviceIdValue.Foreground = licenseInfoValue.Foreground = Brushes.White;
-            expirationValue.Opacity = instancesNumberValue.Opacity = deviceIdValue.Opacity = licenseInfoValue.Opacity = 0.75;
+            expirationValue.Foreground = InstancesNumberValue.Foreground = deviceIdValue.Foreground = licenseInfoValue.Foreground = Brushes.White;
+            expirationValue.Opacity = InstancesNumberValue.Opacity = deviceIdValue.Opacity = licenseInfoValue.Opacity = 0.75;
             // Check to see if there are any product licenses and set the product license text accordingly
             if (myProductChecker.EnabledFeatures.Count == 0 && myProductChecker.Key_CustomerId == 0)
             {
@@ -188,7 +188,7 @@ namespace CalvoMex.UI.Windows
             else
             {
                 // Check to see if the type of key is a demo or not
-                if (myProductChecker.KeyType != V2CDemoType.NORMAL)
+                if (myProductChecker.KeyType != EzKey.EzKeyType.Default)
                 {
                     this.licenceStateGrayIcon.Visibility = this.licenceStateRedIcon.Visibility = this.licenceStateYellowIcon.Visibility = Visibility.Collapsed;
                     this.licenceStateGreenIcon.Visibility = Visibility.Visible;

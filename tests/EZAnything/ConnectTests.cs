@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Linq;
+using CalvoMex.EZAnything;
+using CalvoMex.EZAnything.Data;
+using CalvoMex.EZAnything.Data.Models;
+using EZGauges;
+using Xunit;
+
+namespace Audit.Tests.EZAnything
+{
+    public class ConnectTests
+    {
+        private readonly Connect connect = new Connect(false, false, false, false, 2, null);
+        private readonly List<ReadyEventArgs> ready = new List<ReadyEventArgs>();
+
+        public ConnectTests()
+        {
+            connect.Ready += (s, e) => ready.Add(e);
+        }
+
+        private EZSimpleDevice Reach(Gauge gauge, string address)
+        {
+            GaugeRange.PlaceWifi(address, gauge);
+            connect.CreateAndConnectToWifiDevice(address);
+            return connect.Devices.Single(d => d.SerialNumber == gauge.Serial);
+        }
+
+        [Fact]
+        public void SelectedSettingsReachOnlyTheSelectedGaugeAndConfiguringRaisesReady()
+        {
+            var speedGauge = new Gauge("EZ Speed 1", "S1", "EZSpeed");
+            var otherGauge = new Gauge("EZ Speed 2", "S2", "EZSpeed");
+            var speed = Reach(speedGauge, "config-speed-1");
+            var other = Reach(otherGauge, "config-speed-2");
+            Assert.Equal(2, connect.DevicesConnected.Count);
+
+            connect.Select(speed).SetMode(DeviceMode.TorqueWrench).SetUnitsOfMeasurement(UnitsOfMeasurement.Feet)
+                .SetGapTolerance(5).ConfigureDevice();
+
+            Assert.Equal((int)DeviceMode.TorqueWrench, speedGauge.Mode);
+            Assert.Equal((int)UnitsOfMeasurement.FeetPerSecond, speedGauge.Units);
+            Assert.Equal(5, speedGauge.Get("GapTolerance"));
+            Assert.Equal(DeviceMode.TorqueWrench, speed.Mode);
+            Assert.Equal(0, otherGauge.Mode);
+            Assert.Null(otherGauge.Get("GapTolerance"));
+            var configured = Assert.Single(ready);
+            Assert.Same(speed, configured.Device);
+            Assert.Equal(ReadyType.Configuration, configured.Type);
+
+            // Only the first configuration since connecting reports ready, so a handler that configures again on
+            // Ready does not start a loop.
+            connect.Select(speed).SetMode(DeviceMode.Latch).ConfigureDevice();
+            Assert.Equal((int)DeviceMode.Latch, speedGauge.Mode);
+            Assert.Single(ready);
+
+            // A saved selection comes back after commands to another gauge.
+            var saved = connect.DevicesSelected;
+            connect.Select(other).SetUpperTolerance(3);
+            connect.Select(saved).SetUpperTolerance(7).SendTolerances();
+            Assert.Equal(7, speedGauge.Get("UpperTolerance"));
+            Assert.Null(otherGauge.Get("UpperTolerance"));
+        }
+
+        [Fact]
+        public void SessionStartAndEndChangeTheSessionStateAndRaiseTheEvents()
+        {
+            var gauge = new Gauge("EZ Energy 1", "E1", "EZEnergy");
+            var device = Reach(gauge, "session-energy-1");
+            var changed = new List<string>();
+            var ended = new List<SessionEndEventArgs>();
+            connect.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            connect.SessionEnd += (s, e) => ended.Add(e);
+
+            connect.Select(device).StartSession();
+
+            Assert.True(device.SessionActive);
+            Assert.True(gauge.SessionActive);
+            Assert.Equal(ReadyType.Session, Assert.Single(ready).Type);
+            Assert.Contains("SessionActive", changed);
+
+            connect.Select(device).EndSession();
+
+            Assert.False(device.SessionActive);
+            Assert.False(gauge.SessionActive);
+            Assert.Same(device, Assert.Single(ended).Device);
+        }
+
+        [Fact]
+        public void ReadingsInASessionArriveAsMeasurementsWithTheSessionsDoorAndType()
+        {
+            var gauge = new Gauge("EZ Speed 3", "S3", "EZSpeed");
+            var device = Reach(gauge, "reading-speed-3");
+            var arrived = new List<Measurement>();
+            connect.MeasurementsOnCollectionChanged += (s, e) => arrived.AddRange(e.NewItems.Cast<Measurement>());
+
+            Assert.False(gauge.Take(1.5));
+            connect.Select(device).SendVehicle(DoorLocation.LeftFront, DoorLocation.LeftFront);
+            connect.Select(device).StartSession();
+            Assert.True(gauge.Take(1.25, true));
+            connect.Select(device).EndSession();
+            gauge.Take(2.0);
+
+            var measurement = Assert.Single(arrived);
+            Assert.Equal(1.25, measurement.ActualValue);
+            Assert.Equal(DoorLocation.LeftFrontDoor, measurement.Door);
+            Assert.Equal(MeasurementType.EZ, measurement.Type);
+            Assert.Equal("S3", measurement.EZDevice_Serial);
+            Assert.Equal(DeviceType.EZSpeed, measurement.EZDevice_Type);
+            Assert.True(measurement.IsClosed);
+            Assert.Same(measurement, device.CurSessionMeasurements.Last());
+        }
+
+        [Fact]
+        public void CurveDownloadsReturnTheRecordedPointsAndReportWhatIsMissing()
+        {
+            var gauge = new Gauge("EZ Force 1", "F1", "EZForceTrack");
+            var device = Reach(gauge, "download-force-1");
+            gauge.Record("Force", new[] { new GaugePoint(0, 10), new GaugePoint(5, 12.5) });
+            var downloaded = new List<DownloadDataEventArgs>();
+            var failed = new List<DownloadDataErrorEventArgs>();
+            connect.DataDownloaded += (s, e) => downloaded.Add(e);
+            connect.DataDownloadedError += (s, e) => failed.Add(e);
+
+            connect.Select(device).DownloadForceData();
+            connect.Select(device).DownloadGyroData();
+
+            var points = Assert.Single(downloaded).Data;
+            Assert.Equal(new[] { 0d, 5d }, points.Select(p => p.Time));
+            Assert.Equal(new[] { 10d, 12.5 }, points.Select(p => p.RawValue));
+            Assert.All(points, p => Assert.Equal(CurveType.Force, p.Type));
+            Assert.All(points, p => Assert.Equal("EZ Force 1", p.DeviceName));
+            var error = Assert.Single(failed);
+            Assert.Equal("ReadGyroData", error.MessageType);
+            Assert.Same(device, error.Device);
+        }
+
+        [Fact]
+        public void ManualModeReadingsAnnounceADownloadOrAZeroMeasurement()
+        {
+            var gauge = new Gauge("EZ Energy 2", "E2", "EzEnergy");
+            var device = Reach(gauge, "manual-energy-2");
+            var readyToDownload = 0;
+            var zero = 0;
+            connect.DataDownloadedReady += (s, e) => readyToDownload++;
+            connect.DataDownloadedZero += (s, e) => zero++;
+            connect.Select(device).StartSession();
+            connect.Select(device).TriggerManualMode(true);
+
+            gauge.Take(0);
+            gauge.Take(3.5);
+
+            Assert.Equal(1, zero);
+            Assert.Equal(1, readyToDownload);
+        }
+
+        [Fact]
+        public void EnumsJoinTheNamesCallersUseForOneThing()
+        {
+            Assert.Equal(DoorLocation.LeftFront, DoorLocation.FrontLeft);
+            Assert.Equal(DoorLocation.RightRearDoor, DoorLocation.RearRight);
+            Assert.Equal(DoorLocation.NoDoor, DoorLocation.Unknown);
+            Assert.Equal((int)DoorReturnLocation.LeftFrontDoor, (int)DoorLocation.LeftFrontDoor);
+            Assert.Equal(4, (int)DoorReturnLocation.LeftFront);
+            Assert.Equal(DeviceType.EzEnergy, DeviceType.EZForceTrack);
+            Assert.Equal(DeviceType.EZSPEED, DeviceType.EzStandard);
+            Assert.Equal(InitializationStatus.Initialized, InitializationStatus.Active);
+            Assert.Equal(InitializationStatus.Success, InitializationStatus.Enabled);
+
+            // Stored unit ints: the speed combo's order from 0, pressure from 4, energy 8, force 9.
+            Assert.Equal(new[] { "mm/s", "m/s", "ft/s", "deg/s" },
+                Enumerable.Range(0, 4).Select(i => Utility.GetUnitAbbrevation((UnitsOfMeasurement)i)));
+            Assert.Equal(new[] { "mbar", "Pa", "mmHg", "mmH2O", "J", "N" },
+                Enumerable.Range(4, 6).Select(i => Utility.GetUnitAbbrevation((UnitsOfMeasurement)i)));
+        }
+    }
+}
