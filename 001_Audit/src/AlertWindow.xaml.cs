@@ -89,7 +89,7 @@ namespace Audit
 
         void animation_Completed(object sender, EventArgs e)
         {
-            fadeAnimation.Begin();
+            fadeAnimation.Begin(this);
         }
 
         private void Alert_Closed(object sender, EventArgs e)

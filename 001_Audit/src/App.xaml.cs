@@ -27,6 +27,8 @@ using Application = System.Windows.Application;
 using Environment = System.Environment;
 using VerticalAlignment = System.Windows.VerticalAlignment;
 using Screen = System.Windows.Forms.Screen;
+using Logger = Audit.Data.Logger;
+using LogType = Audit.Data.LogType;
 
 namespace Audit
 {
@@ -58,6 +60,9 @@ namespace Audit
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
 
             base.OnStartup(e);
+
+            // The main window is built in code, so it is opened here rather than from a XAML URI.
+            new MainWindow().Show();
         }
 
         //Global exception handling. Loggs exception to a file and shows dialog box with info.
@@ -81,7 +86,7 @@ namespace Audit
         /// </summary>
         private void ExceptionLog(Exception exception)
         {
-            string loggingDir = Settings.AppFullPath + "Logging\\";
+            string loggingDir = Path.Combine(Settings.AppFullPath, "Logging\\");
 
             #region Directory
             // TempException is emptied first so the zip holds only this crash's files; a file that

@@ -7,7 +7,6 @@
  * that setting must be loaded before they are called.
  */
 using System;
-using Audit.Model;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 

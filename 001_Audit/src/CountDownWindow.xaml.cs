@@ -17,7 +17,6 @@ using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace Audit
 {
@@ -336,6 +335,7 @@ namespace Audit
 
             mainViewModel.Connect.DataDownloadedZero -= DataDownloadManualMeasZeroChanged;
             mainViewModel.Connect.DataDownloadedReady -= Device_DownloadDataReady;
+            mainViewModel.Connect.DataDownloadedError -= mainViewModel.DataDownloadErrorListener;
 
             mainViewModel.Connect.Select(device).SetMode(App.SessionSettings.EZEnergyMode);
             mainViewModel.Connect.Select(device).SetUnitsOfMeasurement(App.SessionSettings.EnergyUnits);

@@ -16,13 +16,8 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Ribbon;
 using DevExpress.Xpf.Grid;
 using System.Windows.Markup;
-using CalvoMex.EZAnything.Data.Controllers;
 using System.Runtime.CompilerServices;
-using CalvoMex.EZAnything.Data.ViewModels;
-using Audit.Controls;
-using Audit.Data.Controllers;
 using System.Windows.Media.Animation;
-using Audit.Utilities;
 using Audit.Data.ViewModels;
 
 namespace Audit

@@ -422,6 +422,20 @@ namespace Audit
         }
 
         /// <summary>
+        /// Deletes the measurement selected in the measurement grid through the view model, then
+        /// redraws the chart lines and the grid. The can-execute check keeps it from running while
+        /// a measurement is in progress.
+        /// </summary>
+        private async void ExecutedDeleteMeasurementCommand(object sender, ExecutedRoutedEventArgs e)
+        {
+            var selectedRow = measurementGrid.GetListIndexByRowHandle(measurementGrid.GetSelectedRowHandles()[0]);
+            await mainViewModel.DeleteMeasurement(selectedRow);
+            UpdateSpeedChartLines();
+            UpdateEnergyChartLines();
+            measurementGrid.RefreshData();
+        }
+
+        /// <summary>
         /// Clears the measurement view and marks no door as viewed. The view buttons are disabled
         /// and the loading panel shown around the work.
         /// </summary>

@@ -18,26 +18,15 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Ribbon;
 using CalvoMex.DRM;
-using CalvoMex.DRM.Data.Models;
-using CalvoMex.DRM.ViewModels;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.EZAnything.ViewModels;
-using CalvoMex.Graphing;
 using Microsoft.Win32;
 using System.Threading.Tasks;
 using DevExpress.Xpf.Bars;
 using Audit.Data.ViewModels;
-using Audit.Data.Models;
-using Audit.Views;
-using CalvoMex.EZAnything.Data.ViewModels;
-using CalvoMex.EZAnything.Views;
 using System.Data.SqlClient;
-using DevExpress.Xpf.Grid.ConditionalFormattingDialog;
 using DevExpress.XtraPrinting;
-using DevExpress.Data.Filtering;
-using DevExpress.Xpf.Editors.Internal;
 
 namespace Audit {
     public partial class MainWindow : DXRibbonWindow {

@@ -20,8 +20,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
-using Audit.Commands;
-using Audit.Helpers.AsyncExecuter;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
@@ -29,28 +27,23 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Layout.Core;
 using DevExpress.Xpf.Ribbon;
-using EZAnything.AlarmConfigurator;
-using CalvoMex.EZAnything.AlarmConfigurator.Models;
 using CalvoMex.DRM;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.EZAnything.EZEnergy;
 using DevExpress.XtraReports.UI;
+using DevExpress.Xpf.Printing;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Export.Pdf;
-using CalvoMex.EZAnything.Converters.DataConverters;
 using System.Drawing.Imaging;
 using System.Security.Cryptography;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
-using DevExpress.Mvvm;
 using MoreLinq;
 using ChartControl = DevExpress.Xpf.Charts.ChartControl;
 
 namespace Audit
 {
-    public partial class MainWindow : IComponentConnector, IStyleConnector
+    public partial class MainWindow
     {
         /// <summary>
         /// Exports the shown curve's data to CSV. The same logic as the Excel handler is used, but
@@ -281,6 +274,7 @@ namespace Audit
                 // preview is opened.
                 if (stream.Length > 0)
                 {
+                    stream.Position = 0;
                     var printTool = new ReportPrintTool(new GraphReport(stream));
                     // CreateDocument(false) builds the pages synchronously. The preview dialog is
                     // modal, so the stream stays open until the dialog closes.

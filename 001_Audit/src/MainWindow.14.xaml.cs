@@ -23,14 +23,9 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Audit.Models;
 using DevExpress.Data;
-using DevExpress.Mvvm;
-using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.ProgressBar;
-using DevExpress.Xpf.Core.Serialization;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
@@ -51,18 +46,10 @@ using CalvoMex.EZAnything.Data;
 using MoreLinq;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
-using Audit.Expo;
-using Audit.ViewModel;
 using DevExpress.XtraPrinting;
-using DevExpress.Xpf.Grid.LookUp;
 using Path = System.IO.Path;
-using Audit.Tasks;
-using Audit.Utils;
-using DevExpress.Mvvm.POCO;
-using DevExpress.Printing;
 using DevExpress.Xpf.Bars;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.EZAnything.Tasks;
 
 namespace Audit {
     /// <summary>

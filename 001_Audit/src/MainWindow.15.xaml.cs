@@ -5,24 +5,18 @@
  * CheckForUpdates as a callback, which starts the updater elevated and then ends this process.
  */
 using System;
-using CalvoMex.UI.Controls;
-using CalvoMex.UI.ViewModels;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using Audit.Data.EZC;
-using CalvoMex.UI.UserSettings;
 using MoreLinq;
 using CalvoMex.UI.Windows;
 using CalvoMex.EZAnything;
-using CalvoMex.EZAnything.Gage;
 using System.Windows.Input;
 using CalvoMex.Utils;
 using CalvoMex.DRM;
 using CalvoMex.Data;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Ribbon;
-using NebulaFdcUtility;
 using Audit.Data;
 using Audit.Data.ViewModels;
 

@@ -114,6 +114,7 @@ namespace Audit {
         internal BarCheckItem ToggleActiveVehicleViewButton;
         internal BarButtonItem setDefaultLayoutButton;
         internal BarButtonItem softwareButton;
+        internal BarButtonItem aboutButton;
 
         /// <summary>
         /// Hosts the dockable panels. Its DockItemClosed event is subscribed in CreateDevicesDock.
@@ -129,6 +130,8 @@ namespace Audit {
         /// </summary>
         internal System.Windows.Controls.ListView ezDevicesListView;
         internal System.Windows.Controls.Button DeleteDeviceButton;
+        internal System.Windows.Controls.Button ShowPreviousButton;
+        internal System.Windows.Controls.Button ShowActiveButton;
         internal DXTabItem devicesSettingsTab;
         internal StackPanel mainSettingsGrid;
         internal System.Windows.Controls.Grid generalGrid;
@@ -315,6 +318,8 @@ namespace Audit {
         /// </summary>
         private void InitializeComponent() {
             mainWindow = this;
+            // The window's own name scope, so FindName finds the controls registered by SetName.
+            NameScope.SetNameScope(this, new NameScope());
             mainWindow.Closing += DXRibbonWindow_Closing;
             mainWindow.KeyUp += mainWindow_KeyUp;
             mainWindow.Loaded += mainWindow_Loaded;
@@ -327,6 +332,92 @@ namespace Audit {
             CreateGraphsDock();
             CreateVehicleDocks();
             CreateProgressIndicators();
+
+            // The ribbon sits above the dock manager; the progress displays lie over the docks and
+            // the loading overlay over everything.
+            RealAuditGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            RealAuditGrid.RowDefinitions.Add(new RowDefinition());
+            RealAuditGrid.Children.Add(mainRibbonControl);
+            foreach (var element in new FrameworkElement[] { dockManager, progressBarGrid, manualBarGrid, progressControl }) {
+                System.Windows.Controls.Grid.SetRow(element, 1);
+                RealAuditGrid.Children.Add(element);
+            }
+            System.Windows.Controls.Grid.SetRowSpan(LoadingGrid, 2);
+            LoadingGrid.Background = new SolidColorBrush(Color.FromArgb(0x80, 0xFF, 0xFF, 0xFF));
+            RealAuditGrid.Children.Add(LoadingGrid);
+            Content = RealAuditGrid;
+        }
+
+        /// <summary>
+        /// Gives the control its Name and registers it in the window's name scope, for the code
+        /// that compares names or looks controls up with FindName.
+        /// </summary>
+        private void SetName(FrameworkElement element, string name) {
+            element.Name = name;
+            RegisterName(name, element);
+        }
+
+        /// <summary>
+        /// Captions a bar item and adds it to a ribbon group or submenu.
+        /// </summary>
+        private static void AddItem(ItemCollection items, BarItem item, string caption) {
+            item.Content = caption;
+            items.Add(item);
+        }
+
+        /// <summary>
+        /// Lays a panel out as a row of option controls above its main control (a chart or a grid).
+        /// </summary>
+        private static System.Windows.Controls.Grid OptionsAbove(System.Windows.Controls.Grid grid, FrameworkElement main, params FrameworkElement[] options) {
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition());
+            for (int i = 0; i < options.Length; i++) {
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                System.Windows.Controls.Grid.SetColumn(options[i], i);
+                options[i].Margin = new Thickness(4);
+                grid.Children.Add(options[i]);
+            }
+            grid.ColumnDefinitions.Add(new ColumnDefinition());
+            System.Windows.Controls.Grid.SetRow(main, 1);
+            System.Windows.Controls.Grid.SetColumnSpan(main, options.Length + 1);
+            grid.Children.Add(main);
+            return grid;
+        }
+
+        /// <summary>
+        /// Adds settings editors below a section's header, one row each, with the setting's name as
+        /// their tooltip.
+        /// </summary>
+        private static void AddSettings(System.Windows.Controls.Grid section, params object[] editorsAndNames) {
+            section.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            for (int i = 0; i < editorsAndNames.Length; i += 2) {
+                var editor = (FrameworkElement)editorsAndNames[i];
+                editor.ToolTip = editorsAndNames[i + 1];
+                editor.Margin = new Thickness(4, 2, 4, 2);
+                section.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                System.Windows.Controls.Grid.SetRow(editor, section.RowDefinitions.Count - 1);
+                section.Children.Add(editor);
+            }
+        }
+
+        /// <summary>
+        /// Gives a points chart a diagram with its four series, named as SetupChart looks them up,
+        /// and the axis title, gap strip and lines drawn over it.
+        /// </summary>
+        private static XYDiagram2D CreatePointsDiagram(ChartControl chart, AxisTitle title, Strip gapStrip, PointSeries2D[] unclosedClosedAssumedLowest, params ConstantLine[] lines) {
+            var diagram = new XYDiagram2D();
+            var names = new[] { "Unclosed", "Closed", "AssumedClosed", "LowestClosed" };
+            for (int i = 0; i < names.Length; i++) {
+                unclosedClosedAssumedLowest[i].DisplayName = names[i];
+                diagram.Series.Add(unclosedClosedAssumedLowest[i]);
+            }
+            diagram.ActualAxisY.Title = title;
+            diagram.ActualAxisY.Strips.Add(gapStrip);
+            foreach (var line in lines) {
+                diagram.ActualAxisY.ConstantLinesInFront.Add(line);
+            }
+            chart.Diagram = diagram;
+            return diagram;
         }
 
         /// <summary>
@@ -426,6 +517,80 @@ namespace Audit {
             setDefaultLayoutButton.ItemClick += setDefaultLayoutButton_ItemClick;
             softwareButton = new BarButtonItem();
             softwareButton.ItemClick += softwareButton_ItemClick;
+            aboutButton = new BarButtonItem();
+            aboutButton.ItemClick += aboutButton_ItemClick;
+
+            // The toggle handlers tell the two buttons of a pair apart by these names.
+            SetName(toggleDevicesButton, "toggleDevicesButton");
+            SetName(toggleVehiclesButton, "toggleVehiclesButton");
+            SetName(toggleMeasurementsButton, "toggleMeasurementsButton");
+            SetName(toggleGraphsButton, "toggleGraphsButton");
+            SetName(ToggleActiveVehicleButton, "ToggleActiveVehicleButton");
+
+            // Items into groups, groups into pages, pages into the ribbon. The door buttons'
+            // captions are the location names doorButton_ItemClick passes on, and the session
+            // button's caption is the state toggleSessionButton_ItemClick reads.
+            mainRibbonControl.Items.Add(deviceRibbonPage);
+            deviceRibbonPage.Header = "Audit";
+            deviceRibbonPage.Groups.Add(connectionRibbonGroup);
+            connectionRibbonGroup.Header = "Connection";
+            AddItem(connectionRibbonGroup.Items, searchForDevicesButton, "Search For Devices");
+            AddItem(connectionRibbonGroup.Items, addWifiDeviceButton, "Add Wi-Fi Device");
+            AddItem(connectionRibbonGroup.Items, connectAllDevicesButton, "Connect All");
+            AddItem(connectionRibbonGroup.Items, barcodeReaderButton, "Barcode Reader");
+            var vehicleGroup = new RibbonPageGroup { Header = "Vehicle" };
+            deviceRibbonPage.Groups.Add(vehicleGroup);
+            AddItem(vehicleGroup.Items, createVehicleButton, "Create Vehicle");
+            AddItem(vehicleGroup.Items, doorLocationMenu, "Door Location");
+            AddItem(doorLocationMenu.Items, leftFrontButton, "Left Front Door");
+            AddItem(doorLocationMenu.Items, leftRearButton, "Left Rear Door");
+            AddItem(doorLocationMenu.Items, rightFrontButton, "Right Front Door");
+            AddItem(doorLocationMenu.Items, rightRearButton, "Right Rear Door");
+            AddItem(doorLocationMenu.Items, trunkButton, "Trunk");
+            AddItem(doorLocationMenu.Items, leftFrontWindowButton, "Left Front Window");
+            AddItem(doorLocationMenu.Items, leftRearWindowButton, "Left Rear Window");
+            AddItem(doorLocationMenu.Items, rightFrontWindowButton, "Right Front Window");
+            AddItem(doorLocationMenu.Items, rightRearButtonWindow, "Right Rear Window");
+            var sessionGroup = new RibbonPageGroup { Header = "Session" };
+            deviceRibbonPage.Groups.Add(sessionGroup);
+            AddItem(sessionGroup.Items, toggleSessionButton, "Start Session");
+            AddItem(sessionGroup.Items, downloadDataButton, "Download Data");
+            AddItem(sessionGroup.Items, recordDataButton, "Record Data");
+            var exportGroup = new RibbonPageGroup { Header = "Export" };
+            deviceRibbonPage.Groups.Add(exportGroup);
+            AddItem(exportGroup.Items, exportMeasurementsButton, "Measurements");
+            AddItem(exportMeasurementsButton.Items, exportMeasurementsCsvButton, "CSV");
+            AddItem(exportMeasurementsButton.Items, exportMeasurementsExcelButton, "Excel");
+            AddItem(exportGroup.Items, exportVehiclesButton, "Vehicles");
+            AddItem(exportVehiclesButton.Items, exportVehiclesCsvButton, "CSV");
+            AddItem(exportVehiclesButton.Items, exportVehiclesExcelButton, "Excel");
+            AddItem(exportGroup.Items, exportCurrentGraphButton, "Current Graph");
+            AddItem(exportCurrentGraphButton.Items, exportCurrentGraphPngButton, "Print Preview");
+            AddItem(exportCurrentGraphButton.Items, exportCurrnetGraphCopyButton, "Copy");
+            AddItem(exportCurrentGraphButton.Items, exportCurrnetGraphCsvButton, "CSV");
+            AddItem(exportCurrentGraphButton.Items, exportCurrnetGraphExcelButton, "Excel");
+            var panelsGroup = new RibbonPageGroup { Header = "Panels" };
+            deviceRibbonPage.Groups.Add(panelsGroup);
+            AddItem(panelsGroup.Items, toggleDevicesButton, "Devices");
+            AddItem(panelsGroup.Items, toggleVehiclesButton, "Vehicles");
+            AddItem(panelsGroup.Items, toggleMeasurementsButton, "Measurements");
+            AddItem(panelsGroup.Items, toggleGraphsButton, "Graphs");
+            AddItem(panelsGroup.Items, ToggleActiveVehicleButton, "Active Vehicle");
+
+            var viewPage = new RibbonPage { Header = "View" };
+            mainRibbonControl.Items.Add(viewPage);
+            var viewGroup = new RibbonPageGroup { Header = "Layout" };
+            viewPage.Groups.Add(viewGroup);
+            AddItem(viewGroup.Items, toggleDevicesViewButton, "Devices");
+            AddItem(viewGroup.Items, toggleVehiclesViewButton, "Vehicles");
+            AddItem(viewGroup.Items, toggleMeasurementsViewButton, "Measurements");
+            AddItem(viewGroup.Items, toggleGraphsViewButton, "Graphs");
+            AddItem(viewGroup.Items, ToggleActiveVehicleViewButton, "Active Vehicle");
+            AddItem(viewGroup.Items, setDefaultLayoutButton, "Default Layout");
+            var softwareGroup = new RibbonPageGroup { Header = "Software" };
+            viewPage.Groups.Add(softwareGroup);
+            AddItem(softwareGroup.Items, softwareButton, "Software");
+            AddItem(softwareGroup.Items, aboutButton, "About");
         }
 
         /// <summary>
@@ -456,6 +621,13 @@ namespace Audit {
             ezDevicesListView = new System.Windows.Controls.ListView();
             DeleteDeviceButton = new System.Windows.Controls.Button();
             DeleteDeviceButton.Click += DeleteDeviceButton_Click;
+            // Double-clicking a device connects or disconnects it; the two list buttons switch
+            // between previously connected and active devices.
+            ezDevicesListView.MouseDoubleClick += DoubleClickEzDevice;
+            ShowPreviousButton = new System.Windows.Controls.Button();
+            ShowPreviousButton.Click += ShowPreviousButton_Click;
+            ShowActiveButton = new System.Windows.Controls.Button();
+            ShowActiveButton.Click += ShowActiveButton_Click;
             devicesSettingsTab = new DXTabItem();
             mainSettingsGrid = new StackPanel();
 
@@ -543,6 +715,69 @@ namespace Audit {
             ezenergyModeCombobox = CreateSettingsComboBox(ezenergyModeCombobox_EditValueChanged);
             ezenergyForceUnitsCombobox = CreateSettingsComboBox(ezenergyForceUnitsCombobox_EditValueChanged);
             ezenergySpeedUnitsCombobox = CreateSettingsComboBox(ezenergySpeedUnitsCombobox_EditValueChanged);
+
+            // Panels into the dock manager; the names are what its saved layout refers to.
+            dockManager.LayoutRoot.Items.Add(ezDevicesDock);
+            SetName(ezDevicesDock, "ezDevicesDock");
+            ezDevicesDock.Header = "Devices";
+            ezDevicesDock.Content = devicesTabControl;
+            devicesTabControl.Items.Add(devicesOverviewTab);
+            devicesTabControl.Items.Add(devicesSettingsTab);
+            devicesOverviewTab.Header = "Devices";
+            devicesSettingsTab.Header = "Settings";
+            devicesSettingsTab.Content = mainSettingsGrid;
+
+            // The list leaves 35 at its bottom for the buttons, and ToggleDeviceControls moves it
+            // 35 down while the connection bar and message show above it.
+            var overviewGrid = new System.Windows.Controls.Grid();
+            devicesOverviewTab.Content = overviewGrid;
+            connectionProgressBar.IsIndeterminate = true;
+            connectionProgressBar.Height = 12;
+            connectionProgressBar.VerticalAlignment = VerticalAlignment.Top;
+            connectionProgressBar.Visibility = Visibility.Collapsed;
+            connectionMessageTextBlock.Margin = new Thickness(0, 14, 0, 0);
+            connectionMessageTextBlock.Visibility = Visibility.Collapsed;
+            ezDevicesListView.Margin = new Thickness(0, 0, 0, 35);
+            ezDevicesListView.DisplayMemberPath = "Name";
+            DeleteDeviceButton.Content = "Delete Device";
+            DeleteDeviceButton.HorizontalAlignment = HorizontalAlignment.Right;
+            ShowPreviousButton.Content = "Show Previous";
+            ShowPreviousButton.HorizontalAlignment = HorizontalAlignment.Left;
+            ShowActiveButton.Content = "Show Active";
+            ShowActiveButton.HorizontalAlignment = HorizontalAlignment.Center;
+            foreach (var button in new[] { DeleteDeviceButton, ShowPreviousButton, ShowActiveButton }) {
+                button.VerticalAlignment = VerticalAlignment.Bottom;
+                button.Height = 30;
+            }
+            foreach (var element in new FrameworkElement[] { ezDevicesListView, connectionProgressBar, connectionMessageTextBlock, DeleteDeviceButton, ShowPreviousButton, ShowActiveButton }) {
+                overviewGrid.Children.Add(element);
+            }
+
+            // The section headers and the editors under them. The combo box items stand in the
+            // order of the indexes the handlers and PopulateSettingsPanel map.
+            ((TextBlock)generalGrid.Children[0]).Text = "General";
+            ((TextBlock)ezspeedSettingsGrid.Children[0]).Text = "EZ Speed";
+            ((TextBlock)ezpressureSettingsGrid.Children[0]).Text = "EZ Pressure";
+            ((TextBlock)ezenergySettingsGrid.Children[0]).Text = "EZ Energy";
+            hideSettingsCheckbox.Content = "Hide Settings";
+            AddSettings(generalGrid, connectionTypeComboBox, "Connection Type", hideSettingsCheckbox, "Hide Settings");
+            AddSettings(ezspeedSettingsGrid, ezspeedUpperToleranceEditor, "Upper Tolerance", ezspeedUpperWarningToleranceEditor, "Upper Warning",
+                ezspeedLowerWarningToleranceEditor, "Lower Warning", ezspeedLowerToleranceEditor, "Lower Tolerance",
+                ezspeedGapToleranceEditor, "Gap Tolerance", ezspeedUnitsCombobox, "Units");
+            AddSettings(ezpressureSettingsGrid, ezpressureUnitsCombobox, "Units");
+            AddSettings(ezenergySettingsGrid, ezenergyModeCombobox, "Mode", ezenergyUpperToleranceEditor, "Upper Tolerance",
+                ezenergyUpperWarningToleranceEditor, "Upper Warning", ezenergyLowerWarningToleranceEditor, "Lower Warning",
+                ezenergyLowerToleranceEditor, "Lower Tolerance", ezenergyGapToleranceEditor, "Gap Tolerance",
+                ezenergyMaxAngleEditor, "Max Angle", ezenergyRadiusEditor, "Radius", ezEnergyMultimodeEditor, "Multimode Angle",
+                ezenergyForceUnitsCombobox, "Force Units", ezenergySpeedUnitsCombobox, "Speed Units");
+            new[] { "None", "USB", "Wi-Fi", "USB and Wi-Fi" }.ForEach(i => connectionTypeComboBox.Items.Add(i));
+            new[] { "mm/s", "m/s", "ft/s" }.ForEach(i => ezspeedUnitsCombobox.Items.Add(i));
+            new[] { "mbar", "Pascal", "mmHg", "mmH2O" }.ForEach(i => ezpressureUnitsCombobox.Items.Add(i));
+            new[] { "Energy", "Energy/Force", "Energy/Speed", "Angular", "System Energy Angle" }.ForEach(i => ezenergyModeCombobox.Items.Add(i));
+            new[] { "Newtons", "lbs", "kgs" }.ForEach(i => ezenergyForceUnitsCombobox.Items.Add(i));
+            new[] { "mm/s", "m/s", "ft/s", "deg/s" }.ForEach(i => ezenergySpeedUnitsCombobox.Items.Add(i));
+            // MainViewModel looks the speed units combo box up by name.
+            SetName(ezspeedUnitsCombobox, "ezspeedUnitsCombobox");
         }
 
         /// <summary>
@@ -711,6 +946,59 @@ namespace Audit {
             energyForceDiagram.Series.Add(energySpeedSeries);
             energyForceDiagram.Series.Add(averagedForceSeries);
             energyForceDiagram.Series.Add(averageSpeedSeries);
+
+            // The tabs in the order of the indexes the handlers select: speed, pressure, energy
+            // points, energy curve.
+            dockManager.LayoutRoot.Items.Add(graphDock);
+            SetName(graphDock, "graphDock");
+            graphDock.Header = "Graphs";
+            graphDock.Content = graphTabControl;
+            graphTabControl.Items.Add(speedPointsGraphTab);
+            graphTabControl.Items.Add(pressureCurveGraphTab);
+            graphTabControl.Items.Add(energyPointsGraphTab);
+            graphTabControl.Items.Add(energyCurveGraphTab);
+            speedPointsGraphTab.Header = "Speed";
+            pressureCurveGraphTab.Header = "Pressure";
+            energyPointsGraphTab.Header = "Energy";
+            energyCurveGraphTab.Header = "Energy Curve";
+
+            // Axis option index 0 groups by vehicle, any other by location.
+            new[] { "Vehicle", "Location" }.ForEach(i => ezSpeedAxisOptionComboBox.Items.Add(i));
+            new[] { "Vehicle", "Location" }.ForEach(i => ezenergyEnergyAxisOptionComboBox.Items.Add(i));
+            showToleranceLinesCheckbox.Content = "Tolerance Lines";
+            showActiveMeasurementsCheckbox.Content = "Active Door Only";
+            showEnergyToleranceLinesCheckbox.Content = "Tolerance Lines";
+            showEnergyActiveMeasurementsCheckbox.Content = "Active Door Only";
+            togglePressureLinesCheckbox.Content = "Peak/Vacuum Lines";
+            pressureSeries1TextBlock.Text = "Series Colors";
+            averageForceSpeedEditor.ToolTip = "Moving Average";
+            speedPointsGraphTab.Content = OptionsAbove(speedPointsGraphGrid, ezSpeedChart, ezSpeedAxisOptionComboBox, showToleranceLinesCheckbox, showActiveMeasurementsCheckbox);
+            pressureCurveGraphTab.Content = OptionsAbove(new System.Windows.Controls.Grid(), ezPressureChart, pressureSeries1TextBlock, pressureSeries1ColorPicker,
+                pressureSeries2ColorPicker, pressureSeries3ColorPicker, pressureSeries4ColorPicker, togglePressureLinesCheckbox);
+            energyPointsGraphTab.Content = OptionsAbove(new System.Windows.Controls.Grid(), ezenergyEnergyChart, ezenergyEnergyAxisOptionComboBox,
+                showEnergyToleranceLinesCheckbox, showEnergyActiveMeasurementsCheckbox);
+            energyCurveGraphTab.Content = OptionsAbove(new System.Windows.Controls.Grid(), ezenergyEnergyForceChart, averageForceSpeedEditor);
+
+            // Diagrams, series, titles and lines of each chart.
+            CreatePointsDiagram(ezSpeedChart, speedTitle, ezEnergyGapToleranceStrip,
+                new[] { new PointSeries2D(), new PointSeries2D(), new PointSeries2D(), new PointSeries2D() },
+                upperToleranceSpeedLine, upperWarningSpeedLine, lowerWarningSpeedLine, lowerToleranceSpeedLine,
+                ezEnergyCurrentGapLine, ezEnergyHighestNotClosedLine, ezEnergylowestClosedLine);
+            CreatePointsDiagram(ezenergyEnergyChart, null, energyGapToleranceStrip,
+                new[] { energyUnclosedSeries, energyClosedSeries, energyAssumedClosedSeries, energyLowestClosedSeries },
+                upperToleranceEnergyLine, upperWarningEnergyLine, lowerWarningEnergyLine, lowerTolerenceEnergyLine,
+                maxAngleEnergyLine, energyCurrentGapLine, energyHighestNotClosedLine, energyLowestClosedLine);
+            pressureDiagram.ActualAxisY.Title = pressureTitle;
+            foreach (var line in new[] { pressurePeak1Line, pressureVacuum1Line, pressurePeak2Line, pressureVacuum2Line,
+                pressurePeak3Line, pressureVacuum3Line, pressurePeak4Line, pressureVacuum4Line }) {
+                pressureDiagram.ActualAxisY.ConstantLinesInFront.Add(line);
+            }
+            energyForceDiagram.ActualAxisY.Title = forceTitle;
+            speedAxis.Title = energySpeedTitle;
+            energyForceSeries.DisplayName = "Force";
+            energySpeedSeries.DisplayName = "Speed";
+            averagedForceSeries.DisplayName = "Average Force";
+            averageSpeedSeries.DisplayName = "Average Speed";
         }
 
         /// <summary>
@@ -764,6 +1052,43 @@ namespace Audit {
             viewActiveButton.Click += viewActiveButton_Click;
             viewNoneButton = new RadioButton();
             viewNoneButton.Click += viewNoneButton_Click;
+
+            foreach (var dock in new[] { vehiclesDock, ActiveVehicleDock, measurementsDock }) {
+                dockManager.LayoutRoot.Items.Add(dock);
+            }
+            SetName(vehiclesDock, "vehiclesDock");
+            SetName(ActiveVehicleDock, "ActiveVehicleDock");
+            SetName(measurementsDock, "measurementsDock");
+            ActiveVehicleDock.Header = "Active Vehicle";
+            measurementsDock.Header = "Measurements";
+            vehiclesDock.Header = "Vehicles";
+
+            var activeDoorPanel = new StackPanel();
+            ActiveDoorImage.Height = 150;
+            activeDoorPanel.Children.Add(ActiveDoorImage);
+            activeDoorPanel.Children.Add(ActiveDoorVehicle);
+            activeDoorPanel.Children.Add(ActiveDoorLocation);
+            ActiveVehicleDock.Content = activeDoorPanel;
+
+            // The delete column comes first (PopulateMeasurementColumns finds it by name) and
+            // holds the delete button; the views are given to their grids.
+            colDelete.Name = "colDelete";
+            colDelete.Header = "Delete";
+            colDelete.EditSettings = new ButtonEditSettings();
+            ((ButtonEditSettings)colDelete.EditSettings).Buttons.Add(deleteMeasurementButton);
+            measurementGrid.Columns.Add(colDelete);
+            measurementGrid.View = measurementTableView;
+            deleteButton.Buttons.Add(deleteLocationButton);
+            locationsGrid.View = locationTableView;
+
+            // autoupdate starts true, so the box starts checked.
+            autoUpdateButton.Content = "Auto Update";
+            autoUpdateButton.IsChecked = true;
+            measurementsDock.Content = OptionsAbove(new System.Windows.Controls.Grid(), measurementGrid, autoUpdateButton);
+            viewAllButton.Content = "View All";
+            viewActiveButton.Content = "View Active";
+            viewNoneButton.Content = "View None";
+            vehiclesDock.Content = OptionsAbove(new System.Windows.Controls.Grid(), locationsGrid, viewAllButton, viewActiveButton, viewNoneButton);
         }
 
         /// <summary>
@@ -780,6 +1105,34 @@ namespace Audit {
             manualBarGrid = new System.Windows.Controls.Grid();
             manualProgressBar = new System.Windows.Controls.ProgressBar();
             manualBarTextBlock = new TextBlock();
+
+            // The ring and its caption show in the middle of the window; each bar sits at the
+            // bottom with its caption over it. All three stay hidden until code shows them.
+            progressControl.Children.Add(progressRing);
+            progressControl.Children.Add(progressTextblock);
+            progressControl.HorizontalAlignment = HorizontalAlignment.Center;
+            progressControl.VerticalAlignment = VerticalAlignment.Center;
+            foreach (var bar in new[] { progressBarGrid, manualBarGrid }) {
+                bar.Height = 25;
+                bar.VerticalAlignment = VerticalAlignment.Bottom;
+            }
+            progressBarGrid.Children.Add(downloadProgressBar);
+            progressBarGrid.Children.Add(progressBarTextBlock);
+            manualBarGrid.Children.Add(manualProgressBar);
+            manualBarGrid.Children.Add(manualBarTextBlock);
+            foreach (var text in new[] { progressBarTextBlock, manualBarTextBlock }) {
+                text.HorizontalAlignment = HorizontalAlignment.Center;
+                text.VerticalAlignment = VerticalAlignment.Center;
+            }
+            progressControl.Visibility = Visibility.Collapsed;
+            progressBarGrid.Visibility = Visibility.Collapsed;
+            manualBarGrid.Visibility = Visibility.Collapsed;
+
+            // MainViewModel and the manual progress code look these up by name.
+            SetName(downloadProgressBar, "downloadProgressBar");
+            SetName(progressBarTextBlock, "progressBarTextBlock");
+            SetName(manualProgressBar, "manualProgressBar");
+            SetName(manualBarTextBlock, "manualBarTextBlock");
         }
     }
 }

@@ -61,6 +61,9 @@ namespace Audit
             mainViewModel.CompleteMeasurementsViewModel.InitializeMeasurements(mainViewModel.LocationViewModel.Locations.FirstOrDefault(l => l.IsActive));
 
             locationsGrid.ItemsSource = mainViewModel.LocationViewModel.Locations;
+            // Added after the source, so the grid still makes its columns from the location type;
+            // this one holds the delete-location button.
+            locationsGrid.Columns.Add(new DevExpress.Xpf.Grid.GridColumn { Header = "Delete", EditSettings = deleteButton });
             // Keeps the door menu icon in step with the selected location after setup.
             mainViewModel.LocationViewModel.PropertyChanged += LocationViewModel_PropertyChanged;
 

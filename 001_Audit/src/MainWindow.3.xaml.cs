@@ -30,23 +30,19 @@ using DevExpress.Xpf.Ribbon;
 using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Layout.Core;
-using Audit.Commands;
 using Audit.Data;
 using Audit.Data.ViewModels;
 using CalvoMex.DRM;
-using CalvoMex.EZ;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.EZAnything.Data.Services.Access;
-using CalvoMex.EZAnything.ViewModel;
 
 namespace Audit
 {
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : IComponentConnector, IStyleConnector
+    public partial class MainWindow
     {
         /// <summary>
         /// Sets the check state of the toggle buttons depending on if the dock is open or closed.

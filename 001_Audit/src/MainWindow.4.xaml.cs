@@ -204,11 +204,11 @@ namespace Audit
                             // readings 1.2, 3.5 and -0.4 give a peak of 3.5 and a vacuum of -0.4.
                             var pressureMax =
                             mainViewModel.CompleteMeasurementsViewModel.CurrentEZPressureGraphData.Where(d => d.DeviceName == pressures[i].DeviceName)
-                                .MaxBy(d => d.GraphValue)
+                                .MaxBy(d => d.GraphValue).First()
                                 .GraphValue;
                             var vacuumMax =
                                 mainViewModel.CompleteMeasurementsViewModel.CurrentEZPressureGraphData.Where(d => d.DeviceName == pressures[i].DeviceName)
-                                    .MinBy(d => d.GraphValue)
+                                    .MinBy(d => d.GraphValue).First()
                                     .GraphValue;
 
 

@@ -9,14 +9,11 @@
  * while they work, and they always finish through refreshColsAndCtrls, which rebuilds the
  * measurement columns and enables the controls again.
  */
-using DevExpress.Mvvm;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Ribbon;
-using CalvoMex.EZAnything.Enums;
 using MahApps.Metro.Controls;
 using System;
 using System.Linq;
@@ -29,24 +26,17 @@ using System.Windows.Markup;
 using MoreLinq;
 using OfficeOpenXml;
 using OfficeOpenXml.Table;
-using DevExpress.Mvvm.UI;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
 using System.ComponentModel;
 using System.Windows.Threading;
-using MahApps.Metro.Actions;
 using System.Windows.Media.Animation;
 using CalvoMex;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
-using Audit.Controllers;
-using Audit.Resources.Controls;
-using Audit.Resources.Reports;
 using Audit.Data.ViewModels;
 using CalvoMex.DRM;
-using Audit.Resources.Devices;
-using Audit.Data.LocalData;
 
 
 
@@ -86,7 +76,7 @@ namespace Audit
                         // Among the not-closed speed measurements at this location, excluding the
                         // one flagged lowest closed, MoreLinq's MaxBy picks the element with the
                         // largest ActualValue, and its value becomes the lower edge of the gap.
-                        var highestNotClosedValue = mainViewModel.CompleteMeasurementsViewModel.CurrentEZSpeedGraphData.Where(m => !m.IsClosed && !m.IsAssumedClosed && !m.IsLowestClosed && m.Location.Id == activeLocation.Id && m.Type == MeasurementType.Speed).MaxBy(m => m.ActualValue).ActualValue;
+                        var highestNotClosedValue = mainViewModel.CompleteMeasurementsViewModel.CurrentEZSpeedGraphData.Where(m => !m.IsClosed && !m.IsAssumedClosed && !m.IsLowestClosed && m.Location.Id == activeLocation.Id && m.Type == MeasurementType.Speed).MaxBy(m => m.ActualValue).First().ActualValue;
                         string unit = Utility.GetUnitAbbrevation(App.SessionSettings.SpeedUnits);
                         // Worked example: lowest closed 5.00 and highest not closed 3.80 give a
                         // current gap of 1.20 in the session speed unit.
@@ -176,7 +166,7 @@ namespace Audit
                         var lowestClosedValue = lowestClosed.ActualValue;
                         // Picks the largest not-closed energy value at this location, excluding
                         // the lowest closed one, in the same way as the speed chart.
-                        var highestNotClosedValue = mainViewModel.CompleteMeasurementsViewModel.CurrentEnergyGraphData.Where(m => !m.IsClosed && !m.IsAssumedClosed && !m.IsLowestClosed && m.Location.Id == activeLocation.Id && m.Type == MeasurementType.Energy).MaxBy(m => m.ActualValue).ActualValue;
+                        var highestNotClosedValue = mainViewModel.CompleteMeasurementsViewModel.CurrentEnergyGraphData.Where(m => !m.IsClosed && !m.IsAssumedClosed && !m.IsLowestClosed && m.Location.Id == activeLocation.Id && m.Type == MeasurementType.Energy).MaxBy(m => m.ActualValue).First().ActualValue;
                         string unit = "J";
                         double currentGap = lowestClosedValue - highestNotClosedValue;
                         string currentGapTitle = string.Empty;

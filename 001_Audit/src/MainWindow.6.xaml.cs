@@ -9,31 +9,14 @@
  * initialized. SetToleranceValues copies the session tolerances into the editors and chart lines,
  * detaching the energy editors' handlers while it does so.
  */
-using Audit.Models;
-using DevExpress.Mvvm.ViewModel.Internal;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Ribbon;
 using CalvoMex;
-using CalvoMex.CoreDTO;
 using CalvoMex.DRM;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.Enums;
-using CalvoMex.Helpers;
-using CalvoMex.HelperWindows;
-using CalvoMex.Models;
-using CalvoMex.ViewModels;
-using CalvoMex.RecipeManagerWindows;
-using CalvoMex.Services;
-using CalvoMex.ViewModels.MachineTool;
-using CalvoMex.ViewModels.Recipe;
-using CalvoMex.ViewModels.Recipe.Characteristics;
-using CalvoMex.ViewModels.RecipeWindow;
-using CalvoMex.ViewModels.TileBar;
-using Hasp_Drive;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -51,26 +34,13 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Path = System.IO.Path;
 using DevExpress.Xpf.Docking;
-using CalvoMex.CProfile;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using Audit.MesBase;
-using CalvoMex.DTO.Recipe;
-using CalvoMex.XSD;
-using CalvoMex.Views;
 using System.Windows.Interop;
-using CalvoMex.DTO;
-using Alert = CalvoMex.ViewModels.TileBar.Alert;
-using Audit.Enums;
-using Audit.MesBase.Models;
-using Audit.Security;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using CalvoMex.Security;
 using MoreLinq.Extensions;
-using CalvoMex.DTO.CustomOutput;
-using CalvoMex.Gauges.Sensors;
 using Color = System.Windows.Media.Color;
 
 namespace Audit

@@ -15,25 +15,14 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Audit.Charting;
 using Audit.Data;
-using Audit.Data.Models;
-using Audit.Data.Models.ModelViews;
-using Audit.Data.Reports;
-using Audit.Data.Repository;
-using Audit.Data.Repository_Implimentations;
-using Audit.Migrations;
-using Audit.Services;
-using Audit.UserControls;
 using DevExpress.Xpf.Charts;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.EZAnything.Tools;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using CalvoMex.EZAnything.Data;
 using Microsoft.Win32;
 using MoreLinq;
-using CalvoMex.EZAnything.AuthIndex;
 using Audit.Data.ViewModels;
 
 namespace Audit

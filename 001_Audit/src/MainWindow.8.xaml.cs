@@ -14,8 +14,6 @@ using System.Windows.Interop;
 
 
 using DevExpress;
-using DevExpress.Mvvm;
-using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Data;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Ribbon;
@@ -28,15 +26,10 @@ using MahApps.Metro;
 
 
 
-using ZalnoDor.Controllers;
 
 using Audit.Data;
 using Audit.Data.ViewModels;
-using Audit.Controls;
-using Audit.Data.Utility;
-using Audit.Utility;
 using Audit.Properties;
-using ZalnoDor.Controllers.RedLionPLC;
 
 
 

@@ -11,16 +11,11 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.Serialization;
 using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.PrintingSystem;
 using DevExpress.Xpf.Ribbon;
 using DevExpress.XtraPrinting;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.EZAnything.EZSimpleDevice;
-using CalvoMex.EZAnything.Speedometers;
 
 using System;
 using System.Linq;
@@ -36,36 +31,21 @@ using System.Runtime.CompilerServices;
 
 
 
-using DevExpress.Xpf.WindowsUI;
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
 using MoreLinq;
 using DevExpress.Utils;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using CalvoMex.EZAnything.IO;
-using DevExpress.Printing.Utils;
 using System.Windows.Threading;
-using DevExpress.Data.Browsing;
-using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Layout.Core;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Windows.Threading;
-using CalvoMex.EZAnything.Data.MessageSenders;
 using CalvoMex.EZAnything.Data.Models;
-using CalvoMex.bin.Debug;
-using DevExpress.Pdf.Native;
 using System.IO.Compression;
-using CalvoMex.EZAnything.EZSimpleDevice;
 using MoreLinq;
 using DevExpress.Data;
-using DevExpress.Xpf.Reports.UserDesigner.Native;
-using DevExpress.Data.Browsing;
-using DevExpress.Printing.Preview;
-using DevExpress.Xpf.Reports.UserDesigner.Native.ViewModels;
-using DevExpress.Xpf.Core.Native;
 using System.ComponentModel;
 using System.Runtime.Serialization.Json;
 

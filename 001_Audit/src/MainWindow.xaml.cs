@@ -10,12 +10,8 @@
  */
 #region Using Directives
 
-using Audit.AuditView;
 using Audit.Data;
-using Audit.Data.Models;
 using Audit.Data.ViewModels;
-using Audit.Collections;
-using Audit.DataAccess;
 using MahApps.Metro.Controls;
 using System;
 using System.Collections.Generic;
@@ -29,14 +25,10 @@ using System.Windows.Input;
 using CalvoMex.DRM;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Charts;
-using Audit.PrintClasses;
 using DevExpress.Xpf.Printing;
 using DevExpress.XtraPrinting;
 using System.Drawing.Printing;
 using DevExpress.Xpf.Editors;
-using Audit.Data.Models.MeasurementModels;
-using DevExpress.Xpf.Grid.LookUp;
-using CalvoMex.DRM.Transport.Messages.Response;
 
 #endregion
 

@@ -30,7 +30,9 @@ namespace Audit.Data
         public AuditDataContext() :
             base("Database")
         {
-            
+            // The "Database" connection string attaches |DataDirectory|\data.mdf, the file the
+            // catch below archives.
+            AppDomain.CurrentDomain.SetData("DataDirectory", Settings.AppFullPath);
             try
             {
                 // SetInitializer keeps one initializer per context type. The next call replaces

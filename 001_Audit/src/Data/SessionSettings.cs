@@ -17,8 +17,6 @@ using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.DRM;
 using CalvoMex.Data;
-using CalvoMex.Server;
-using CalvoMex.Statistics.Data;
 using ConnectionTypes = CalvoMex.EZAnything.Data.ConnectionTypes;
 using UnitsOfMeasurement = CalvoMex.EZAnything.Data.UnitsOfMeasurement;
 using DeviceMode = CalvoMex.EZAnything.Data.DeviceMode;
@@ -36,7 +34,7 @@ namespace Audit.Data
     /// The class holds no backing fields. Each getter goes to the settings field on every access,
     /// so two instances each work through their own Settings object.
     /// </summary>
-    public class SessionSettings : DevExpress.Mvvm.BindableBase
+    public class SessionSettings : CalvoMex.MVVM.BindableBase
     {
         /// <summary>
         /// The one store that all properties share. The key strings passed to it are the names

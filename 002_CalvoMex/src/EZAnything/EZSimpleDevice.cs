@@ -96,7 +96,7 @@ namespace CalvoMex.EZAnything
         public InitializationStatus Status
         {
             get { return status; }
-            internal set { SetValue(ref status, value); }
+            set { SetValue(ref status, value); }
         }
 
         /// <summary>

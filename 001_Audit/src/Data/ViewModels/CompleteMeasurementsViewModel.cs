@@ -18,6 +18,7 @@ using CalvoMex.Collections;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
+using CalvoMex.MVVM;
 using MoreLinq;
 
 namespace Audit.Data.ViewModels

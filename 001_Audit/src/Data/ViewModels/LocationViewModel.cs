@@ -50,7 +50,7 @@ namespace Audit.Data.ViewModels
                 // change as one step against any other code taking that lock.
                 lock (CompleteMeasurementsViewModel.MeasurementLocker)
                 {
-                    SetValue(ref selectedLocation, value, "SelectedLocation");
+                    SetValue(ref selectedLocation, value, propertyName: "SelectedLocation");
                     // Null, an already viewed location or no subscriber leaves the selection
                     // stored but raises nothing, so each location signals once until IsViewed is
                     // cleared again.

@@ -23,13 +23,12 @@ namespace Audit.Data.ViewModels
     using CalvoMex.BarcodeInput.Scanner;
     using DevExpress.Xpf.Core;
     using DevExpress.Xpf.Editors;
-    using DevExpress.Xpf.Ribbon.Customization;
     using CalvoMex.EZAnything;
     using CalvoMex.EZAnything.Data;
     using CalvoMex.EZAnything.Data.Models;
     using ErrorEventArgs = CalvoMex.EZAnything.ErrorEventArgs;
-    using Logger = Component.Logger;
-    using Mvvm = DevExpress.Mvvm.ViewModelBase;
+    using Logger = Audit.Data.Logger;
+    using Mvvm = CalvoMex.MVVM.BindableBase;
     using MoreLinq;
     using OfficeOpenXml;
 
@@ -222,7 +221,7 @@ namespace Audit.Data.ViewModels
                                     UpdateProgess(true, "Downloading...");
                                     // Appends the points just downloaded to the target measurement
                                     // before curvevalue is cleared for the next request.
-                                    targetCm.CurveData.AddRange(curvevalue);
+                                    curvevalue.ForEach(targetCm.CurveData.Add);
                                     // Resets the handshake before the next request so that the
                                     // gyro wait below does not pass at once on the force data's
                                     // flag.
@@ -247,7 +246,7 @@ namespace Audit.Data.ViewModels
                                         return;
                                     }
                                     UpdateProgess(true, "Downloading...");
-                                    targetCm.CurveData.AddRange(curvevalue);
+                                    curvevalue.ForEach(targetCm.CurveData.Add);
                                     isdownloaded = false;
                                     await Task.Delay(3000);
                                     curvevalue.Clear();
@@ -274,7 +273,7 @@ namespace Audit.Data.ViewModels
                                             return;
                                         }
                                         UpdateProgess(true, "Downloading...");
-                                        targetCm.CurveData.AddRange(curvevalue);
+                                        curvevalue.ForEach(targetCm.CurveData.Add);
                                         isdownloaded = false;
                                         await Task.Delay(3000);
                                         curvevalue.Clear();
@@ -312,7 +311,7 @@ namespace Audit.Data.ViewModels
                                 return;
                             }
                             UpdateProgess(true, "Downloading...");
-                            targetCm.CurveData.AddRange(curvevalue);
+                            curvevalue.ForEach(targetCm.CurveData.Add);
                             isdownloaded = false;
                             curvevalue.Clear();
                         }
@@ -928,7 +927,7 @@ namespace Audit.Data.ViewModels
                         {
                             // Any failure while opening or writing the file is logged and reported
                             // as "Cannot create file."
-                            Component.Logger.Log("export pressure", LogType.Error, e);
+                            Logger.Log("export pressure", LogType.Error, e);
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                                 DXMessageBox.Show("Cannot create file.", "Error", MessageBoxButton.OK,
                                     MessageBoxImage.Error)));
@@ -973,12 +972,12 @@ namespace Audit.Data.ViewModels
                                 currentLetter = 0;
                                 for (var j = 0; j < pressureDevices.Count; j++)
                                 {
-                                    worksheet.Cells[alphabet[currentLetter] + (i + 2)].Value = pressureData[j][i].DeviceName;
+                                    worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[j][i].DeviceName;
                                     currentLetter++;
-                                    worksheet.Cells[alphabet[currentLetter] + (i + 2)].Value = pressureData[j][i].ActualValue;
+                                    worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[j][i].ActualValue;
                                     currentLetter++;
                                 }
-                                worksheet.Cells[alphabet[currentLetter] + (i + 2)].Value = pressureData[0][i].Time;
+                                worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[0][i].Time;
                             }
                             // Dimension covers every used cell, so all columns are sized to their
                             // content before saving.
@@ -1053,7 +1052,7 @@ foreach (var device in energyDevices)
 
                         catch (Exception e)
                         {
-                            Component.Logger.Log("export energy", LogType.Error, e);
+                            Logger.Log("export energy", LogType.Error, e);
 
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                                 DXMessageBox.Show("Cannot create file.", "Error", MessageBoxButton.OK,
@@ -1147,7 +1146,7 @@ foreach (var device in energyDevices)
                 }
                 catch (Exception e)
                 {
-                    Component.Logger.Log("scanner connect", LogType.Error, e);
+                    Logger.Log("scanner connect", LogType.Error, e);
                     return BarcodeScannerResult.BarcodeScannerFailed;
                 }
 
