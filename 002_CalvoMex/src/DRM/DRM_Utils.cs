@@ -278,13 +278,19 @@ namespace CalvoMex.DRM
 			else
 			{
 				Logger.Log("Unable to create a Device ID file", LogType.Error);
-				System.Windows.Application.Current.Dispatcher.Invoke(() =>
-				{
-					DXMessageBox.Show("Unable to create temporary file", "File write error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-					System.Environment.Exit(0);
-				});
+				ShowErrorAndExit("Unable to create temporary file", "File write error");
 				return 0;
 			}
+		}
+
+		// The message runs on the UI thread; kept apart so that reading the key does not load the windows.
+		private static void ShowErrorAndExit(string _message, string _caption)
+		{
+			System.Windows.Application.Current.Dispatcher.Invoke(() =>
+			{
+				DXMessageBox.Show(_message, _caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+				System.Environment.Exit(0);
+			});
 		}
 
 		public static bool WriteDeviceIdFile(int _deviceId, string _errorMessage)
@@ -339,11 +345,7 @@ namespace CalvoMex.DRM
 				catch (Exception)
 				{
 					Logger.Log("Unable to read a Device ID file", LogType.Error);
-					System.Windows.Application.Current.Dispatcher.Invoke(() =>
-					{
-						DXMessageBox.Show("Unable to read a temporary file", "File read error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-						System.Environment.Exit(0);
-					});
+					ShowErrorAndExit("Unable to read a temporary file", "File read error");
 					_loginStatus = EzKey.LoginStatusType.BadData;
 					deviceId = 0;
 				}

@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using Panasonic.Toughbook.BCR;
 
 namespace CalvoMex.BarcodeInput.Scanner
