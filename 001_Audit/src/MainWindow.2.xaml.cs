@@ -348,29 +348,29 @@ namespace Audit
 
             switch (App.SessionSettings.EnergyForceUnits)
             {
-                case UnitsOfMeasurement.EzSpringNewton:
+                case UnitsOfMeasurement.Newton:
                     ezenergyForceUnitsCombobox.SelectedIndex = 0;
                     break;
-                case UnitsOfMeasurement.EzSpringPound:
+                case UnitsOfMeasurement.Pound:
                     ezenergyForceUnitsCombobox.SelectedIndex = 1;
                     break;
-                case UnitsOfMeasurement.EzSpringInWeight:
+                case UnitsOfMeasurement.KiloGram:
                     ezenergyForceUnitsCombobox.SelectedIndex = 2;
                     break;
             }
 
             switch (App.SessionSettings.EnergySpeedUnits)
             {
-                case UnitsOfMeasurement.InMin:
+                case UnitsOfMeasurement.Millimeters:
                     ezenergySpeedUnitsCombobox.SelectedIndex = 0;
                     break;
-                case UnitsOfMeasurement.InSec:
+                case UnitsOfMeasurement.Meters:
                     ezenergySpeedUnitsCombobox.SelectedIndex = 1;
                     break;
-                case UnitsOfMeasurement.MmSec:
+                case UnitsOfMeasurement.Feet:
                     ezenergySpeedUnitsCombobox.SelectedIndex = 2;
                     break;
-                case UnitsOfMeasurement.MSec:
+                case UnitsOfMeasurement.DegreesPerSecond:
                     ezenergySpeedUnitsCombobox.SelectedIndex = 3;
                     break;
             }
@@ -384,19 +384,19 @@ namespace Audit
                 ezenergyModeCombobox.SelectedIndex = 4;
 
 
-            // Saved pressure units outside these four cases leave the pressure combo unchanged.
+            // The cases below are the units the combo handlers (MainWindow.7) save for each position.
             switch (App.SessionSettings.PressureUnits)
             {
-                case UnitsOfMeasurement.Inches:
+                case UnitsOfMeasurement.Minibar:
                     ezpressureUnitsCombobox.SelectedIndex = 0;
                     break;
-                case UnitsOfMeasurement.Psi:
+                case UnitsOfMeasurement.Pascal:
                     ezpressureUnitsCombobox.SelectedIndex = 1;
                     break;
-                case UnitsOfMeasurement.Kpa:
+                case UnitsOfMeasurement.MillimeterMercury:
                     ezpressureUnitsCombobox.SelectedIndex = 2;
                     break;
-                case UnitsOfMeasurement.Bar:
+                case UnitsOfMeasurement.MillimeterH20:
                     ezpressureUnitsCombobox.SelectedIndex = 3;
                     break;
             }
