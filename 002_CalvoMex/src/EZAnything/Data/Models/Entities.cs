@@ -6,27 +6,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
 using CalvoMex.EZAnything.Data;
+using CalvoMex.MVVM;
 
 namespace CalvoMex.EZAnything.Data.Models
 {
     /// <summary>
     /// Base of the entities whose changes the view models listen to.
     /// </summary>
-    public abstract class NotifyingEntity : INotifyPropertyChanged
-    {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void SetValue<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return;
-            }
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-    }
-
     /// <summary>
     /// A gauge as it is stored: serial number and kind, with what it announced about itself.
     /// </summary>
@@ -71,7 +57,7 @@ namespace CalvoMex.EZAnything.Data.Models
         public DeviceMode Mode { get; set; }
     }
 
-    public class Vehicle : NotifyingEntity
+    public class Vehicle : BindableBase
     {
         private bool isActive;
         private string name;
@@ -120,7 +106,7 @@ namespace CalvoMex.EZAnything.Data.Models
         public virtual ObservableCollection<Location> Locations { get; set; }
     }
 
-    public class Location : NotifyingEntity
+    public class Location : BindableBase
     {
         private bool isActive;
         private bool isViewed;
@@ -307,7 +293,7 @@ namespace CalvoMex.EZAnything.Data.Models
     /// <summary>
     /// The readings of all gauges for one stroke, with the curves downloaded for it.
     /// </summary>
-    public class CompleteMeasurement : NotifyingEntity
+    public class CompleteMeasurement : BindableBase
     {
         private bool showCurve;
         private bool hasCurveData;
