@@ -236,13 +236,13 @@ namespace Audit {
         }
 
         /// <summary>
-        /// Applies the new visibility first, then persists the choice; an indeterminate (null)
+        /// Persists the choice, then applies the visibility it sets; an indeterminate (null)
         /// checkbox is stored as false.
         /// </summary>
         private void hideSettingsCheckbox_EditValueChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs e)
         {
-            ToggleSettingsVisibility();
             App.SessionSettings.HideDeviceSettings = hideSettingsCheckbox.IsChecked.GetValueOrDefault(false);
+            ToggleSettingsVisibility();
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace Audit
             ezDevicesListView.Items.Clear();
             mainViewModel.CompleteMeasurementsViewModel.FilteredMeasurements.CollectionChanged += FilteredMeasurements_CollectionChanged;
 
-            connectionTypeComboBox.SelectedIndex = App.SessionSettings.ConnectionType;
+            connectionTypeComboBox.SelectedIndex = (int)App.SessionSettings.EnabledConnectionTypes;
 
             mainViewModel.CompleteMeasurementsViewModel.PropertyChanged += CompleteMeasurementsViewModel_PropertyChanged;
 
@@ -237,6 +237,7 @@ namespace Audit
             ezenergyEnergyChart.DataSource = mainViewModel.CompleteMeasurementsViewModel.CurrentEnergyGraphData;
 
             togglePressureLinesCheckbox.IsChecked = App.SessionSettings.PressureLinesVisible;
+            hideSettingsCheckbox.IsChecked = App.SessionSettings.HideDeviceSettings;
             // Series colors are stored as text in WPF color syntax, such as "Red" or "#FFFF0000".
             // Text that is not a valid color makes the parse throw during setup.
             pressureSeries1ColorPicker.Color = (Color)ColorConverter.ConvertFromString(App.SessionSettings.PressureSeries1Color);
@@ -318,31 +319,22 @@ namespace Audit
             // This direct cast is the reverse of the cast SetupUi uses when it reads the speed
             // units back from this combo.
             ezspeedUnitsCombobox.SelectedIndex = (int)App.SessionSettings.SpeedUnits;
-            switch (App.SessionSettings.EnergyUnits)
+            switch (App.SessionSettings.EZEnergyMode)
             {
-                case UnitsOfMeasurement.SpeedMemoryBase:
+                case DeviceMode.EnergyEight:
                     ezenergyModeCombobox.SelectedIndex = 0;
                     break;
-                case UnitsOfMeasurement.EzSpringNewton:
+                case DeviceMode.EnergyForceSingle:
                     ezenergyModeCombobox.SelectedIndex = 1;
                     break;
-                case UnitsOfMeasurement.EzSpringPound:
+                case DeviceMode.EnergyForceEight:
                     ezenergyModeCombobox.SelectedIndex = 2;
                     break;
-                case UnitsOfMeasurement.EzSpringInWeight:
+                case DeviceMode.EnergyAngular:
                     ezenergyModeCombobox.SelectedIndex = 3;
                     break;
-                case UnitsOfMeasurement.RaBase:
+                case DeviceMode.SystemEnergyAngle:
                     ezenergyModeCombobox.SelectedIndex = 4;
-                    break;
-                case UnitsOfMeasurement.MaBase:
-                    ezenergyModeCombobox.SelectedIndex = 5;
-                    break;
-                case UnitsOfMeasurement.MmAngleBase:
-                    ezenergyModeCombobox.SelectedIndex = 6;
-                    break;
-                case UnitsOfMeasurement.PressureMemoryBase:
-                    ezenergyModeCombobox.SelectedIndex = 7;
                     break;
             }
 
@@ -378,8 +370,8 @@ namespace Audit
             ezenergyRadiusEditor.Value = (decimal)App.SessionSettings.EzEnergyRaBase;
             ezenergyMaxAngleEditor.Value = (decimal)App.SessionSettings.EzEnergyMaBase;
             ezEnergyMultimodeEditor.Value = (decimal)App.SessionSettings.EzEnergyMmAngleBase;
-            // Runs after the energy-units switch and overrides it. Radius mode always selects
-            // position 4 (RaBase), whatever energy units were saved.
+            // Runs after the energy-mode switch; Radius mode, which that switch does not list,
+            // selects position 4.
             if (App.SessionSettings.EZEnergyMode == DeviceMode.Radius)
                 ezenergyModeCombobox.SelectedIndex = 4;
 

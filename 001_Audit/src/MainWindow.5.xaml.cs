@@ -502,10 +502,10 @@ namespace Audit
         /// </summary>
         private void ToggleSettingsVisibility()
         {
-            // With ShowActiveDevicesOnly set, each settings grid is shown only while an active
-            // device of its type is present: EZSpeed for speed, PressureTransducer for pressure,
-            // EZDoor for energy. Otherwise all three are shown.
-            if (App.SessionSettings.ShowActiveDevicesOnly)
+            // With ShowActiveDevicesOnly or HideDeviceSettings set, each settings grid is shown
+            // only while an active device of its type is present: EZSpeed for speed,
+            // PressureTransducer for pressure, EZDoor for energy. Otherwise all three are shown.
+            if (App.SessionSettings.ShowActiveDevicesOnly || App.SessionSettings.HideDeviceSettings)
             {
                 ezspeedSettingsGrid.Visibility = mainViewModel.Connect.Devices.Any(d => d.Type == DeviceType.EZSpeed && d.IsActive) ? Visibility.Visible : Visibility.Collapsed;
                 ezpressureSettingsGrid.Visibility = mainViewModel.Connect.Devices.Any(d => d.Type == DeviceType.PressureTransducer && d.IsActive) ? Visibility.Visible : Visibility.Collapsed;
