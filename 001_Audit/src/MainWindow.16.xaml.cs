@@ -137,7 +137,7 @@ namespace Audit {
         internal System.Windows.Controls.Grid generalGrid;
         /// <summary>
         /// Settings tab editors. Grids for general, speed, pressure and energy settings are stacked
-        /// in mainSettingsGrid, in that order, each headed by a TextBlock from
+        /// in mainSettingsGrid, in that order, each headed by a Border holding a TextBlock from
         /// CreateSettingsHeader.
         /// </summary>
         internal ComboBoxEdit connectionTypeComboBox;
@@ -631,8 +631,8 @@ namespace Audit {
             devicesSettingsTab = new DXTabItem();
             mainSettingsGrid = new StackPanel();
 
-            // Each settings section is a Grid with a clickable header TextBlock as its first
-            // child, then added to mainSettingsGrid. So the stacking order is general, speed,
+            // Each settings section is a Grid with a clickable header (a TextBlock in a Border) as
+            // its first child, then added to mainSettingsGrid. So the stacking order is general, speed,
             // pressure, energy.
             generalGrid = new System.Windows.Controls.Grid();
             generalGrid.Children.Add(CreateSettingsHeader());
@@ -755,10 +755,10 @@ namespace Audit {
 
             // The section headers and the editors under them. The combo box items stand in the
             // order of the indexes the handlers and PopulateSettingsPanel map.
-            ((TextBlock)generalGrid.Children[0]).Text = "General";
-            ((TextBlock)ezspeedSettingsGrid.Children[0]).Text = "EZ Speed";
-            ((TextBlock)ezpressureSettingsGrid.Children[0]).Text = "EZ Pressure";
-            ((TextBlock)ezenergySettingsGrid.Children[0]).Text = "EZ Energy";
+            ((TextBlock)((Border)generalGrid.Children[0]).Child).Text = "General";
+            ((TextBlock)((Border)ezspeedSettingsGrid.Children[0]).Child).Text = "EZ Speed";
+            ((TextBlock)((Border)ezpressureSettingsGrid.Children[0]).Child).Text = "EZ Pressure";
+            ((TextBlock)((Border)ezenergySettingsGrid.Children[0]).Child).Text = "EZ Energy";
             hideSettingsCheckbox.Content = "Hide Settings";
             AddSettings(generalGrid, connectionTypeComboBox, "Connection Type", hideSettingsCheckbox, "Hide Settings");
             AddSettings(ezspeedSettingsGrid, ezspeedUpperToleranceEditor, "Upper Tolerance", ezspeedUpperWarningToleranceEditor, "Upper Warning",
@@ -782,12 +782,12 @@ namespace Audit {
 
         /// <summary>
         /// Each section header's MouseUp goes to RowDefinition_MouseUp; one handler serves all four
-        /// headers.
+        /// headers. The header sits in a Border, whose Grid that handler folds.
         /// </summary>
-        private TextBlock CreateSettingsHeader() {
+        private Border CreateSettingsHeader() {
             var header = new TextBlock();
             header.MouseUp += RowDefinition_MouseUp;
-            return header;
+            return new Border { Child = header };
         }
 
         /// <summary>
