@@ -77,7 +77,7 @@ namespace Audit
         }
 
         /// <summary>
-        /// Target unit comes only from PressureUnits; e.g. 10 with Hectopascals gives 1000, and 10
+        /// Target unit comes only from PressureUnits; e.g. 10 with Pascal (Hectopascals) gives 1000, and 10
         /// with MillimetersOfMercury gives about 7.5.
         /// </summary>
         public static double ConvertPressureUnits(double valueAsMillibar)
