@@ -8,41 +8,42 @@ namespace CalvoMex.EZAnything.Data
     public enum DeviceType
     {
         None = 0,
-        // The speed gauge.
+        // The speed gauge. Audit builds a gauge's grid label from ToString(), which gives the name that a binary
+        // search over the sorted values meets first, so the EZ name of each family stands where that search lands.
         EzStandard = 1,
-        EZSpeed = EzStandard,
         EZSPEED = EzStandard,
         EZ = EzStandard,
         Speed = EzStandard,
         LinearSpeedGauge = EzStandard,
         Velocity = EzStandard,
+        EZSpeed = EzStandard,
+        Gap = EzStandard,
+        Speedometer = EzStandard,
         EzSimpleConnect = 2,
         CdgTestDevice = 3,
         // The energy (door force-track) gauge: its force and gyro curves are downloaded.
         EzEnergy = 4,
-        EZEnergy = EzEnergy,
         Energy = EzEnergy,
         AngularSpeedGauge = EzEnergy,
         EZForceTrack = EzEnergy,
+        EZEnergy = EzEnergy,
         EZDoor = EzEnergy,
         Door = EzEnergy,
+        Apb = EzEnergy,
+        Dynamometer = EzEnergy,
         // The pressure (pressure-track) gauge: its pressure curve is downloaded.
-        EZPressure = 5,
-        Pressure = EZPressure,
-        PressureGauge = EZPressure,
-        EZPressureTrack = EZPressure,
-        PressureTransducer = EZPressure,
-        EzAudit = EZPressure,
+        Pressure = 5,
+        PressureGauge = Pressure,
+        EZPressureTrack = Pressure,
+        EZPressure = Pressure,
+        PressureTransducer = Pressure,
+        EzAudit = Pressure,
+        EngineMap = Pressure,
         Kinetic = 6,
         Kinetics = Kinetic,
         DoorAndWindow = 7,
-        Gap = 8,
         EnergyBackRest = 9,
-        UWBBR = 10,
-        Apb = 11,
-        EngineMap = 12,
-        Speedometer = 13,
-        Dynamometer = 14
+        UWBBR = 10
     }
 
     /// <summary>
@@ -243,11 +244,11 @@ namespace CalvoMex.EZAnything.Data
         Force = 4,
         Angle = 5,
         Peak = 6,
-        ActualEnergy = 7,
+        ActualEnergy = Energy,
         ActualForce = 8,
         ActualVelocity = 9,
-        EZForceTrackEnergy = 10,
-        EZForceTrackSpeed = 11,
+        EZForceTrackEnergy = Energy,
+        EZForceTrackSpeed = EZ,
         EffortDynamometer = 12,
         SpeedDynamometer = 13,
         SteeringWheelDynamometer = 14
@@ -258,8 +259,8 @@ namespace CalvoMex.EZAnything.Data
         Force = 0,
         Speed = 1,
         Pressure = 2,
-        EnergyForce = 3,
-        EnergySpeed = 4
+        EnergyForce = Force,
+        EnergySpeed = Speed
     }
 
     public enum ReadyType
