@@ -29,6 +29,7 @@ namespace EZGauges
     {
         private readonly Dictionary<string, double> settings = new Dictionary<string, double>();
         private readonly Dictionary<string, List<GaugePoint>> curves = new Dictionary<string, List<GaugePoint>>();
+        private double? manualReading;
 
         /// <param name="name">Name the gauge announces.</param>
         /// <param name="serial">Serial number.</param>
@@ -86,11 +87,18 @@ namespace EZGauges
         }
 
         /// <summary>
-        /// Stores a named setting (tolerances, gap, angles, radius).
+        /// Stores a named setting (tolerances, gap, angles, radius). Setting "ManualMode" to 0 ends a manual
+        /// recording: the gauge then reports the reading it holds.
         /// </summary>
         public void Set(string setting, double value)
         {
             settings[setting] = value;
+            if (setting == "ManualMode" && value == 0 && manualReading.HasValue)
+            {
+                var reading = manualReading.Value;
+                manualReading = null;
+                ReadingTaken?.Invoke(this, reading, false);
+            }
         }
 
         public double? Get(string setting)
@@ -119,10 +127,16 @@ namespace EZGauges
         }
 
         /// <summary>
-        /// A reading given to the gauge (by a person pressing it, or a test). Outside a session the gauge ignores it.
+        /// A reading given to the gauge (by a person pressing it, or a test). In manual mode the gauge holds it until
+        /// manual mode ends; otherwise, outside a session, the gauge ignores it.
         /// </summary>
         public bool Take(double value, bool doorClosed = false)
         {
+            if (Connected && Get("ManualMode") == 1)
+            {
+                manualReading = value;
+                return true;
+            }
             if (!Connected || !SessionActive)
             {
                 return false;

@@ -26,13 +26,15 @@ namespace Audit.Tests.EZAnything
         }
 
         [Fact]
-        public void SelectedSettingsReachOnlyTheSelectedGaugeAndConfiguringRaisesReady()
+        public void ConnectingRaisesReadyAndSelectedSettingsReachOnlyTheSelectedGauge()
         {
             var speedGauge = new Gauge("EZ Speed 1", "S1", "EZSpeed");
             var otherGauge = new Gauge("EZ Speed 2", "S2", "EZSpeed");
             var speed = Reach(speedGauge, "config-speed-1");
             var other = Reach(otherGauge, "config-speed-2");
             Assert.Equal(2, connect.DevicesConnected.Count);
+            Assert.Equal(new[] { speed, other }, ready.Select(r => r.Device));
+            Assert.All(ready, r => Assert.Equal(ReadyType.Configuration, r.Type));
 
             connect.Select(speed).SetMode(DeviceMode.TorqueWrench).SetUnitsOfMeasurement(UnitsOfMeasurement.Feet)
                 .SetGapTolerance(5).ConfigureDevice();
@@ -43,15 +45,8 @@ namespace Audit.Tests.EZAnything
             Assert.Equal(DeviceMode.TorqueWrench, speed.Mode);
             Assert.Equal(0, otherGauge.Mode);
             Assert.Null(otherGauge.Get("GapTolerance"));
-            var configured = Assert.Single(ready);
-            Assert.Same(speed, configured.Device);
-            Assert.Equal(ReadyType.Configuration, configured.Type);
-
-            // Only the first configuration since connecting reports ready, so a handler that configures again on
-            // Ready does not start a loop.
-            connect.Select(speed).SetMode(DeviceMode.Latch).ConfigureDevice();
-            Assert.Equal((int)DeviceMode.Latch, speedGauge.Mode);
-            Assert.Single(ready);
+            // Configuring reports no ready, so a handler that configures on Ready does not start a loop.
+            Assert.Equal(2, ready.Count);
 
             // A saved selection comes back after commands to another gauge.
             var saved = connect.DevicesSelected;
@@ -75,7 +70,7 @@ namespace Audit.Tests.EZAnything
 
             Assert.True(device.SessionActive);
             Assert.True(gauge.SessionActive);
-            Assert.Equal(ReadyType.Session, Assert.Single(ready).Type);
+            Assert.Equal(ReadyType.Session, ready.Last().Type);
             Assert.Contains("SessionActive", changed);
 
             connect.Select(device).EndSession();
@@ -135,22 +130,31 @@ namespace Audit.Tests.EZAnything
         }
 
         [Fact]
-        public void ManualModeReadingsAnnounceADownloadOrAZeroMeasurement()
+        public void AManualRecordingIsAnnouncedWhenManualModeEndsAndDownloadsAsItsGaugesCurve()
         {
-            var gauge = new Gauge("EZ Energy 2", "E2", "EzEnergy");
-            var device = Reach(gauge, "manual-energy-2");
+            var gauge = new Gauge("EZ Pressure 2", "P2", "EZPressure");
+            var device = Reach(gauge, "manual-pressure-2");
             var readyToDownload = 0;
             var zero = 0;
+            var downloaded = new List<DownloadDataEventArgs>();
             connect.DataDownloadedReady += (s, e) => readyToDownload++;
             connect.DataDownloadedZero += (s, e) => zero++;
-            connect.Select(device).StartSession();
+            connect.DataDownloaded += (s, e) => downloaded.Add(e);
+            // As the countdown dialog starts and stops a recording.
+            device.SessionActive = true;
             connect.Select(device).TriggerManualMode(true);
-
-            gauge.Take(0);
             gauge.Take(3.5);
-
-            Assert.Equal(1, zero);
+            Assert.Equal(0, readyToDownload);
+            connect.Select(device).TriggerManualMode(false);
             Assert.Equal(1, readyToDownload);
+            connect.Select(device).TriggerManualMode(true);
+            gauge.Take(0);
+            connect.Select(device).TriggerManualMode(false);
+            Assert.Equal(1, zero);
+
+            gauge.Record("Manual", new[] { new GaugePoint(0, 980) });
+            connect.Select(device).DownloadManualData();
+            Assert.Equal(CurveType.Pressure, Assert.Single(Assert.Single(downloaded).Data).Type);
         }
 
         [Fact]
@@ -165,6 +169,9 @@ namespace Audit.Tests.EZAnything
             Assert.Equal(DeviceType.EZSPEED, DeviceType.EzStandard);
             Assert.Equal(InitializationStatus.Initialized, InitializationStatus.Active);
             Assert.Equal(InitializationStatus.Success, InitializationStatus.Enabled);
+            // Audit labels a reading's gauge "EZ " + its type's name from the third letter on.
+            Assert.Equal(new[] { "EZSpeed", "EZEnergy", "EZPressure" },
+                new[] { DeviceType.Speedometer, DeviceType.Dynamometer, DeviceType.EngineMap }.Select(t => t.ToString()));
 
             // Stored unit ints: the speed combo's order from 0, pressure from 4, energy 8, force 9.
             Assert.Equal(new[] { "mm/s", "m/s", "ft/s", "deg/s" },

@@ -216,10 +216,12 @@ namespace CalvoMex.EZAnything
                 device.CurSessionMeasurements.CollectionChanged += CurSessionMeasurements_CollectionChanged;
                 device.Mode = (DeviceMode)gauge.Mode;
                 device.Units = (UnitsOfMeasurement)gauge.Units;
-                device.ConfigurationReported = false;
                 device.ConnectionStatus = "Connected";
                 device.Status = InitializationStatus.Initialized;
                 OnPropertyChanged("DeviceAdded");
+                OnPropertyChanged("DeviceList");
+                // The gauge has reported its configuration: it is ready to be configured.
+                OnReady(device, ReadyType.Configuration);
             }
             return this;
         }
@@ -243,8 +245,8 @@ namespace CalvoMex.EZAnything
                 if (remove)
                 {
                     Devices.Remove(device);
-                    OnPropertyChanged("DeviceList");
                 }
+                OnPropertyChanged("DeviceList");
             }
             return this;
         }
@@ -390,8 +392,7 @@ namespace CalvoMex.EZAnything
         }
 
         /// <summary>
-        /// Sends everything set before (mode, units, tolerances, angles). The first configuration a gauge gets after
-        /// connecting makes it ready (Ready with ReadyType.Configuration); later ones do not report again.
+        /// Sends everything set before (mode, units, tolerances, angles).
         /// </summary>
         public Connect ConfigureDevice()
         {
@@ -422,11 +423,6 @@ namespace CalvoMex.EZAnything
                 if (unitsChanged)
                 {
                     OnPropertyChanged("Units");
-                }
-                if (!device.ConfigurationReported)
-                {
-                    device.ConfigurationReported = true;
-                    OnReady(device, ReadyType.Configuration);
                 }
             }
             return this;
@@ -570,7 +566,8 @@ namespace CalvoMex.EZAnything
 
         public Connect DownloadManualData()
         {
-            return Download("Manual", CurveType.Force, ReadManualData);
+            // A pressure gauge's manual recording is a pressure curve, an energy gauge's a force curve.
+            return Download("Manual", DevicesSelected.Any(d => d.Type == DeviceType.EZPressure) ? CurveType.Pressure : CurveType.Force, ReadManualData);
         }
 
         /// <summary>

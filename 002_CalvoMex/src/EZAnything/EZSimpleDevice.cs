@@ -163,11 +163,6 @@ namespace CalvoMex.EZAnything
 
         internal UnitsOfMeasurement? PendingUnits { get; set; }
 
-        /// <summary>
-        /// The gauge has reported ready after its first configuration since connecting.
-        /// </summary>
-        internal bool ConfigurationReported { get; set; }
-
         internal Dictionary<string, double> PendingSettings { get; } = new Dictionary<string, double>();
 
         /// <summary>
