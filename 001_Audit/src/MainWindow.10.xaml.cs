@@ -249,18 +249,18 @@ namespace Audit
       }
 
       /// <summary>
-      /// Scales a raw pressure to App.SessionSettings.PressureUnits. For example, raw 1.5 gives 1.5
-      /// for InHg, 150 for mBar, 1.5 × 0.75006157584566 = 1.125… rounded to 1.13 for mmHg, and
+      /// Scales a raw pressure (mbar) to App.SessionSettings.PressureUnits. For example, raw 1.5 gives
+      /// 1.5 for mbar, 150 for Pascal, 1.5 × 0.75006157584566 = 1.125… rounded to 1.13 for mmHg, and
       /// 15.2957… rounded to 15.3 for mmH2O.
       /// </summary>
       private double convert(double rawpressure)
       {
          switch (App.SessionSettings.PressureUnits)
          {
-            case UnitsOfMeasurement.InHg:
+            case UnitsOfMeasurement.Millibar:
                return rawpressure;
-            case UnitsOfMeasurement.mBar:
-               // The mBar result is not rounded, unlike the two cases below it.
+            case UnitsOfMeasurement.Pascal:
+               // The Pascal result is not rounded, unlike the two cases below it.
                return (rawpressure * 100);
             case UnitsOfMeasurement.mmHg:
                return Math.Round((rawpressure * 0.75006157584566), 2);

@@ -99,17 +99,16 @@ namespace Audit
         }
 
         /// <summary>
-        /// ShowDialog blocks until the countdown window closes, so IsManual becomes true only after
-        /// the dialog returns.
+        /// IsManual is set before ShowDialog, which blocks until the countdown window closes; the
+        /// window's close clears it.
         /// </summary>
         private async void recordDataButton_ItemClick(object sender, ItemClickEventArgs e)
         {
             var dev =  mainViewModel.Connect.Devices.Where(m => (m.Type == DeviceType.Pressure || m.Type == DeviceType.Energy) && m.Status == InitializationStatus.Initialized).FirstOrDefault();
 
             countdownWin = new CountDownWindow(mainViewModel,mainWindow);
-            countdownWin.ShowDialog();
-
             IsManual = true;
+            countdownWin.ShowDialog();
         }
 
         /// <summary>

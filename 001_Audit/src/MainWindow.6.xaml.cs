@@ -280,7 +280,7 @@ namespace Audit
                             Caption = "No value entered.",
                             ButtonOptions = MessageBoxButton.OK
                         });
-                        ezDevicesListView.IsEnabled = true;
+                        ToggleDeviceControls(true);
                         toggleSessionButton.IsEnabled = true;
                         return;
                     }
@@ -307,7 +307,8 @@ namespace Audit
                             Caption = "No value entered.",
                             ButtonOptions = MessageBoxButton.OK
                         });
-                        ezDevicesListView.IsEnabled = true;
+                        ToggleDeviceControls(true);
+                        toggleSessionButton.IsEnabled = true;
                         return;
                     }
                 }

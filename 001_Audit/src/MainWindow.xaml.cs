@@ -214,7 +214,7 @@ namespace Audit
                     mainViewModel.Connect.Select(e.Device).SetMode(App.SessionSettings.EZSpeedMode).
                         SetUnitsOfMeasurement(
                             (UnitsOfMeasurement)ezspeedUnitsCombobox.SelectedIndex).
-                        SetGapTolerance(App.SessionSettings.EzSpeedGtBase).
+                        SetGapTolerance(App.SessionSettings.ActualEzSpeedGapTolerance).
                         ConfigureDevice();
                 }
                 else if (e.Device.Type == DeviceType.EZPressure)

@@ -217,8 +217,8 @@ namespace Audit.Data.ViewModels
             {
                 v.IsActive = false;
             }
-            currentVehicle.IsActive = true;
             vehicles.Where(v => v.IsActive).ForEach(v => v.IsActive = false);
+            currentVehicle.IsActive = true;
 
             // Clearing the selection raises nothing, because the setter returns on null.
             SelectedLocation = null;
