@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -281,7 +282,7 @@ namespace DevExpress.Xpf.Grid
 
         public void RefreshData()
         {
-            table.Items.Refresh();
+            ShowRows();
         }
 
         /// <summary>
@@ -327,8 +328,33 @@ namespace DevExpress.Xpf.Grid
             {
                 grid.GenerateColumns();
             }
-            grid.table.ItemsSource = e.NewValue as IEnumerable;
+            var oldSource = e.OldValue as INotifyCollectionChanged;
+            if (oldSource != null)
+            {
+                oldSource.CollectionChanged -= grid.Source_CollectionChanged;
+            }
+            var newSource = e.NewValue as INotifyCollectionChanged;
+            if (newSource != null)
+            {
+                newSource.CollectionChanged += grid.Source_CollectionChanged;
+            }
+            grid.ShowRows();
             grid.LayoutChanged();
+        }
+
+        /// <summary>
+        /// The table shows a copy of the rows, made again after each change: WPF's table refuses the change notices
+        /// that cover several rows at once, which the bulk collections send.
+        /// </summary>
+        private void ShowRows()
+        {
+            var source = ItemsSource as IEnumerable;
+            table.ItemsSource = source == null ? null : source.Cast<object>().ToList();
+        }
+
+        private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Dispatcher.Invoke(ShowRows);
         }
 
         /// <summary>

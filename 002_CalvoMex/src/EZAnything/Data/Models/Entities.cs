@@ -77,6 +77,11 @@ namespace CalvoMex.EZAnything.Data.Models
             this.description = description;
         }
 
+        public override string ToString()
+        {
+            return Name;
+        }
+
         public Guid Id { get; set; }
 
         public string Name
