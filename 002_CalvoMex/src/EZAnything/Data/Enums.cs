@@ -80,9 +80,10 @@ namespace CalvoMex.EZAnything.Data
         KeyenceExternalControl = 22,
         AutoSpeedAndEnergySingle = 23,
         AutoSpeedAndEnergySingleAngle = 24,
-        DynamicEnergy = 25,
-        DynamicForce = 26,
-        StaticEnergy = 27
+        // The energy modes whose curves Audit downloads, under the names of the modes its energy combo sends.
+        DynamicEnergy = EnergyEight,
+        DynamicForce = EnergyForceSingle,
+        StaticEnergy = ENERGY
     }
 
     /// <summary>
