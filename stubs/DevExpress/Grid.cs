@@ -282,7 +282,7 @@ namespace DevExpress.Xpf.Grid
 
         public void RefreshData()
         {
-            ShowRows();
+            table.Items.Refresh();
         }
 
         /// <summary>
