@@ -26,7 +26,7 @@ namespace CalvoMex.DRM
     /// </summary>
     public enum AuditFeature
     {
-        NONE = -1,
+        NONE = int.MinValue,
         Base,
         Database,
         Multidevice,
