@@ -1073,7 +1073,6 @@ namespace Audit {
             // The delete column comes first (PopulateMeasurementColumns finds it by name) and
             // holds the delete button; the views are given to their grids.
             colDelete.Name = "colDelete";
-            colDelete.Header = "Delete";
             colDelete.EditSettings = new ButtonEditSettings();
             ((ButtonEditSettings)colDelete.EditSettings).Buttons.Add(deleteMeasurementButton);
             measurementGrid.Columns.Add(colDelete);

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using CalvoMex.EZAnything;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
@@ -51,8 +53,9 @@ namespace Audit.Tests.EZAnything
             // A saved selection comes back after commands to another gauge.
             var saved = connect.DevicesSelected;
             connect.Select(other).SetUpperTolerance(3);
-            connect.Select(saved).SetUpperTolerance(7).SendTolerances();
+            connect.Select(saved).SetUpperTolerance(7).SetMaxAngle(80).SendTolerances();
             Assert.Equal(7, speedGauge.Get("UpperTolerance"));
+            Assert.Equal(80, speedGauge.Get("MaxAngle"));
             Assert.Null(otherGauge.Get("UpperTolerance"));
         }
 
@@ -103,6 +106,51 @@ namespace Audit.Tests.EZAnything
             Assert.Equal(DeviceType.EZSpeed, measurement.EZDevice_Type);
             Assert.True(measurement.IsClosed);
             Assert.Same(measurement, device.CurSessionMeasurements.Last());
+
+            // After a restart the grid rebuilds the gauge from serial and type; its name is the cells' label.
+            var stored = new EZDevice(measurement.EZDevice_Serial, measurement.EZDevice_Type, 0, "");
+            Assert.Equal("EZ Speed S3", new EZSimpleDevice(ref stored).Name);
+            var record = new CompleteMeasurement(true);
+            Assert.False(record.IsClosed);
+            record.Measurements.Add(measurement);
+            Assert.True(record.IsClosed);
+        }
+
+        private class WindowContext : SynchronizationContext
+        {
+            public bool Inside;
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                Inside = true;
+                callback(state);
+                Inside = false;
+            }
+        }
+
+        [Fact]
+        public void EventsOfAGaugeConnectedOnAnotherThreadArriveThroughTheCreatorsContext()
+        {
+            var previous = SynchronizationContext.Current;
+            var window = new WindowContext();
+            SynchronizationContext.SetSynchronizationContext(window);
+            Connect hub;
+            try
+            {
+                hub = new Connect(false, false, false, false, 2, null);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            var gauge = new Gauge("EZ Speed 4", "S4", "EZSpeed");
+            GaugeRange.PlaceWifi("context-speed-4", gauge);
+            var throughWindow = new List<bool>();
+            hub.Ready += (s, e) => throughWindow.Add(window.Inside);
+
+            Task.Run(() => hub.CreateAndConnectToWifiDevice("context-speed-4")).Wait();
+
+            Assert.Equal(new[] { true }, throughWindow);
         }
 
         [Fact]

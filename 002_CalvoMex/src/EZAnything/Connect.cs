@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CalvoMex.EZAnything.Data;
 using CalvoMex.EZAnything.Data.Models;
@@ -14,7 +15,8 @@ namespace CalvoMex.EZAnything
     /// <summary>
     /// The hub for the gauges: finds and connects them, keeps the list of known devices, and sends commands to the
     /// devices chosen by the last Select call. Events report readings, readiness, session ends and curve downloads.
-    /// All events are raised on the thread that caused them; none goes through a dispatcher.
+    /// Events are raised synchronously through the SynchronizationContext that was current when the hub was created
+    /// (a window's thread), and directly when there was none.
     /// </summary>
     public class Connect : INotifyPropertyChanged
     {
@@ -24,6 +26,8 @@ namespace CalvoMex.EZAnything
         public const string ReadManualData = "ReadManualData";
 
         private List<EZSimpleDevice> devicesSelected = new List<EZSimpleDevice>();
+
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         /// <param name="usb">Look for gauges on USB.</param>
         /// <param name="wifi">Look for gauges on Wi-Fi.</param>
@@ -338,11 +342,11 @@ namespace CalvoMex.EZAnything
         }
 
         /// <summary>
-        /// Sends the upper and lower tolerances and warnings set before.
+        /// Sends the upper and lower tolerances and warnings, max angle, angle for speed and radius of curvature set before.
         /// </summary>
         public Connect SendTolerances()
         {
-            return SendSettings("UpperTolerance", "LowerTolerance", "UpperWarning", "LowerWarning");
+            return SendSettings("UpperTolerance", "LowerTolerance", "UpperWarning", "LowerWarning", "MaxAngle", "AngleForSpeed", "RadiusOfCurvature");
         }
 
         /// <summary>
@@ -506,7 +510,7 @@ namespace CalvoMex.EZAnything
                 device.SessionActive = false;
                 device.ManualMode = false;
                 OnPropertyChanged("SessionActive");
-                SessionEnd?.Invoke(this, new SessionEndEventArgs(device));
+                Raise(() => SessionEnd?.Invoke(this, new SessionEndEventArgs(device)));
             }
             return this;
         }
@@ -525,7 +529,7 @@ namespace CalvoMex.EZAnything
             var measurement = new Measurement(device, value, device.MeasurementType, device.Location);
             measurement.IsClosed = doorClosed;
             device.CurSessionMeasurements.Add(measurement);
-            Measurement?.Invoke(device, new MeasurementEventArgs(device, measurement));
+            Raise(() => Measurement?.Invoke(device, new MeasurementEventArgs(device, measurement)));
             if (doorClosed)
             {
                 OnPropertyChanged("DoorClosed");
@@ -534,11 +538,11 @@ namespace CalvoMex.EZAnything
             {
                 if (value == 0)
                 {
-                    DataDownloadedZero?.Invoke(this, new DownloadDataZeroEventArgs(device));
+                    Raise(() => DataDownloadedZero?.Invoke(this, new DownloadDataZeroEventArgs(device)));
                 }
                 else
                 {
-                    DataDownloadedReady?.Invoke(this, new DownloadDataReadyArgs(device));
+                    Raise(() => DataDownloadedReady?.Invoke(this, new DownloadDataReadyArgs(device)));
                 }
             }
         }
@@ -546,7 +550,7 @@ namespace CalvoMex.EZAnything
         private void CurSessionMeasurements_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             var device = Devices.FirstOrDefault(d => d.CurSessionMeasurements == sender);
-            MeasurementsOnCollectionChanged?.Invoke(device, e);
+            Raise(() => MeasurementsOnCollectionChanged?.Invoke(device, e));
         }
 
         public Connect DownloadForceData()
@@ -582,12 +586,12 @@ namespace CalvoMex.EZAnything
                 Send(device, gauge => points = gauge.Read(curve));
                 if (points == null || points.Count == 0)
                 {
-                    DataDownloadedError?.Invoke(this, new DownloadDataErrorEventArgs(device, messageType));
+                    Raise(() => DataDownloadedError?.Invoke(this, new DownloadDataErrorEventArgs(device, messageType)));
                     continue;
                 }
                 var data = new ObservableCollection<CurveData>(
                     points.Select(p => new CurveData(Guid.Empty, p.Value, p.Time, device.Name, type)));
-                DataDownloaded?.Invoke(this, new DownloadDataEventArgs(device, messageType, data));
+                Raise(() => DataDownloaded?.Invoke(this, new DownloadDataEventArgs(device, messageType, data)));
             }
             return this;
         }
@@ -606,31 +610,46 @@ namespace CalvoMex.EZAnything
                 OnError(device, "Device not connected");
                 return false;
             }
-            CurrentlySendingAndReceivingChanged?.Invoke(this, new CurrentlySendingAndReceivingChangedArgs(device, true));
+            Raise(() => CurrentlySendingAndReceivingChanged?.Invoke(this, new CurrentlySendingAndReceivingChangedArgs(device, true)));
             try
             {
                 command(gauge);
             }
             finally
             {
-                CurrentlySendingAndReceivingChanged?.Invoke(this, new CurrentlySendingAndReceivingChangedArgs(device, false));
+                Raise(() => CurrentlySendingAndReceivingChanged?.Invoke(this, new CurrentlySendingAndReceivingChangedArgs(device, false)));
             }
             return true;
         }
 
         private void OnReady(EZSimpleDevice device, ReadyType type)
         {
-            Ready?.Invoke(this, new ReadyEventArgs(device, type));
+            Raise(() => Ready?.Invoke(this, new ReadyEventArgs(device, type)));
         }
 
         private void OnError(EZSimpleDevice device, string message)
         {
-            Error?.Invoke(this, new ErrorEventArgs(device, message));
+            Raise(() => Error?.Invoke(this, new ErrorEventArgs(device, message)));
         }
 
         private void OnPropertyChanged(string propertyName)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            Raise(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
+        }
+
+        /// <summary>
+        /// Runs an event's handlers on the creating thread's context and returns when they are done.
+        /// </summary>
+        private void Raise(Action raise)
+        {
+            if (context == null)
+            {
+                raise();
+            }
+            else
+            {
+                context.Send(_ => raise(), null);
+            }
         }
     }
 }

@@ -28,7 +28,8 @@ namespace CalvoMex.EZAnything.Data.Models
             Serial = serial;
             Type = type;
             FirmwareVersion = firmwareVersion;
-            Name = string.IsNullOrEmpty(name) ? serial : name;
+            // With no name, the device takes the label a gauge announces, e.g. "EZ Speed 7".
+            Name = string.IsNullOrEmpty(name) ? "EZ " + type.ToString().Substring(2) + " " + serial : name;
             IpAddress = ipAddress;
             BluetoothAddress = bluetoothAddress ?? 0;
             Location = location;
@@ -346,6 +347,14 @@ namespace CalvoMex.EZAnything.Data.Models
         public virtual ObservableCollection<Measurement> Measurements { get; set; }
 
         public virtual ObservableCollection<CurveData> CurveData { get; set; }
+
+        /// <summary>
+        /// One of the readings closed the door; not stored.
+        /// </summary>
+        public bool IsClosed
+        {
+            get { return Measurements.Any(m => m.IsClosed); }
+        }
 
         /// <summary>
         /// The location of the first reading, or null.
