@@ -18,8 +18,8 @@ namespace AutoUpdater
     public partial class MainWindow
     {
         private const string serverVersionFileName = "server_version.txt";
-        private const string baseDevDownloadloadUrl = "http://www.calvomex.example/SoftwareUpdates/Development";
-        private const string baseProdDownloadlloadUrl = "http://www.calvomex.example/SoftwareUpdates/Production";
+        private const string baseDevDownloadloadUrl = "https://www.calvomex.example/SoftwareUpdates/Development";
+        private const string baseProdDownloadlloadUrl = "https://www.calvomex.example/SoftwareUpdates/Production";
         private string LocalVersionPath => Path.Combine(localPath, "version.txt");
         private string ServerVersionUrl => Path.Combine(downloadUrl, serverVersionFileName);
 
@@ -55,6 +55,7 @@ namespace AutoUpdater
             return Task.Run(async () =>
             {
                 string localVersion = string.Empty;
+                string restoreZipPath = null;
 
                 try
                 {
@@ -89,7 +90,11 @@ namespace AutoUpdater
                             if (!File.Exists(zipPath))
                                 ZipFile.CreateFromDirectory(Environment.CurrentDirectory, zipPath);
 
+                            restoreZipPath = zipPath;
                             DeleteFilesAndFolders(Environment.CurrentDirectory);
+
+                            if (Directory.EnumerateFiles(Environment.CurrentDirectory, "*", SearchOption.AllDirectories).Any(f => !f.Contains("Update Utility")))
+                                throw new IOException($"Files of {Settings.Default.SoftwareName} could not be deleted; is it still running?");
 
                             Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -110,6 +115,7 @@ namespace AutoUpdater
                             });
 
                             ZipFile.ExtractToDirectory(Path.Combine(Environment.CurrentDirectory, fileName), Environment.CurrentDirectory);
+                            restoreZipPath = null;
 
                             File.WriteAllText(LocalVersionPath, serverVersion);
                             File.Delete(Path.Combine(Environment.CurrentDirectory, fileName));
@@ -142,6 +148,15 @@ namespace AutoUpdater
                 {
                     Logger.Log("Update error", LogType.Fatal, Settings.Default.SoftwareName, ex);
 
+                    // The installed files were deleted: put back those of the previous version that are missing
+                    if (restoreZipPath != null)
+                        using (ZipArchive backup = ZipFile.OpenRead(restoreZipPath))
+                            foreach (ZipArchiveEntry entry in backup.Entries.Where(e => e.Name != string.Empty && !File.Exists(Path.Combine(Environment.CurrentDirectory, e.FullName))))
+                            {
+                                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Environment.CurrentDirectory, entry.FullName)));
+                                entry.ExtractToFile(Path.Combine(Environment.CurrentDirectory, entry.FullName));
+                            }
+
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         MessageBox.Show($"Failed to update: {ex.Message}\n{ex.StackTrace}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -162,7 +177,7 @@ namespace AutoUpdater
 
         private void ClientOnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            Application.Current.Dispatcher.Invoke(() => { ProgressBar.Value = e.ProgressPercentage * 2; });
+            Application.Current.Dispatcher.Invoke(() => { ProgressBar.Value = e.ProgressPercentage; });
         }
 
         private void DeleteFilesAndFolders(string directory)
