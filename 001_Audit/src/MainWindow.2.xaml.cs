@@ -110,7 +110,7 @@ namespace Audit
                         device.UnitsOfMeasurement == UnitsOfMeasurement.MmAngleBase
                         )
                     {
-                        mainViewModel.Connect.Select(device).SetMode(App.SessionSettings.EZSpeedMode);
+                        mainViewModel.Connect.Select(device).SetMode(App.SessionSettings.EZEnergyMode);
                     }
                     else if (device.UnitsOfMeasurement == UnitsOfMeasurement.SpeedMemoryBase)
                     {
