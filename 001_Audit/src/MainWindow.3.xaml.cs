@@ -517,9 +517,12 @@ namespace Audit
 
             //update main screen charts
             Console.WriteLine("About to enter UPDATECHARTS()");
-            // The pressure series are named from the last complete measurement before the charts
-            // are redrawn and zoomed out.
-            SetPressureSeriesNames(mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last());
+            // The pressure series are named from the last complete measurement, if there is one,
+            // before the charts are redrawn and zoomed out.
+            if (mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Any())
+            {
+                SetPressureSeriesNames(mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last());
+            }
             UpdateCharts();
             ZoomOutInGraphs();
             
@@ -532,7 +535,7 @@ namespace Audit
                 {
                     if (c.FieldName == "HasCurveData" || c.FieldName == "ShowCurve")
                     {
-                        if (mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last().HasCurveData)
+                        if (mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.LastOrDefault()?.HasCurveData == true)
                         {
                             c.Visible = true;
                         }
