@@ -340,13 +340,11 @@ namespace Audit
                 if (i < pressures.Count)
                 {
                     ezPressureChart.Diagram.Series[i].DisplayName = pressures[i].Name;
-                    // A filter is added only when the series has none, so repeated calls don't
-                    // stack filters; a series that already has a filter keeps it unchanged.
-                    if (ezPressureChart.Diagram.Series[i].DataFilters.Count == 0)
-                    {
-                        //Filters
-                        ezPressureChart.Diagram.Series[i].DataFilters.Add(new DataFilter("DeviceName", "String", DataFilterCondition.Equal, pressures[i].Name));
-                    }
+                    // The old filter is cleared before the new one is added, so repeated calls
+                    // don't stack filters and the series shows the device it is now named after.
+                    ezPressureChart.Diagram.Series[i].DataFilters.Clear();
+                    //Filters
+                    ezPressureChart.Diagram.Series[i].DataFilters.Add(new DataFilter("DeviceName", "String", DataFilterCondition.Equal, pressures[i].Name));
 
                     ezPressureChart.Diagram.Series[i].Visible = true;
                     // In the crosshair pattern, {S} is the series name, {V:#.00} the pressure with
