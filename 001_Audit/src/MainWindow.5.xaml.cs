@@ -360,7 +360,7 @@ namespace Audit
                     // We want to update stuff here concerning the speed/energy graphs, location grids, and measurement grids
                     // at the data resource.
 
-                    mainViewModel.LocationViewModel.SelectedLocation.UpdateLowestClosed();
+                    mainViewModel.LocationViewModel.SelectedLocation?.UpdateLowestClosed();
                     // Invoke at Send priority runs synchronously on the UI thread, so the lines
                     // and grids are redrawn before the handler goes on; the lines are set before
                     // the charts refresh.
