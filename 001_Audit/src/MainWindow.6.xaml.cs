@@ -607,22 +607,23 @@ namespace Audit
 
         /// <summary>
         /// Applies a new upper tolerance for the energy gauge. The value is passed with the current
-        /// EzEnergyUwBase, EzEnergyLwBase and EzEnergyLtBase to HandleUpperToleranceInput, whose
-        /// adjusted results are written back to the editor and the session settings.
+        /// EzEnergyUtBase, EzEnergyUwBase, EzEnergyLwBase and EzEnergyLtBase to
+        /// HandleUpperToleranceInput, whose adjusted results are written back to the editor and
+        /// the session settings.
         /// </summary>
         private void ezenergyUpperToleranceEditor_EditValueChanged(object sender, EditValueChangedEventArgs e)
         {
             // NewValue must hold a boxed decimal; the double cast happens only after unboxing, and
             // any other type throws InvalidCastException.
             double utValue = (double)(decimal)e.NewValue;
-            // Two copies of the same input go in by reference. HandleUpperToleranceInput may
-            // change them differently: utValue is written back to the editor and ut is stored as
-            // EzEnergyUtBase.
-            var ut = utValue;
+            // The input and the stored upper tolerance go in by reference, so a value below the
+            // lower tolerance is rejected: utValue is written back to the editor and ut is stored
+            // as EzEnergyUtBase.
+            var ut = App.SessionSettings.EzEnergyUtBase;
             var uwValue = App.SessionSettings.EzEnergyUwBase;
             var lwValue = App.SessionSettings.EzEnergyLwBase;
             var ltValue = App.SessionSettings.EzEnergyLtBase;
-            // The three related values are read from the session rather than from their editors,
+            // The four current limits are read from the session rather than from their editors,
             // and whatever HandleUpperToleranceInput leaves in them replaces the stored settings.
             HandleUpperToleranceInput(ref utValue, ref ut, ref uwValue, ref lwValue, ref ltValue);
             ezenergyUpperToleranceEditor.Value = (decimal)utValue;
@@ -634,6 +635,11 @@ namespace Audit
             // The chart line is read back from the editor after the assignment above, so it shows
             // the value the editor finally holds.
             upperToleranceEnergyLine.Value = (double)ezenergyUpperToleranceEditor.Value;
+            // The warnings the handler may have lowered are shown in their editors and lines too.
+            ezenergyUpperWarningToleranceEditor.Value = (decimal)uwValue;
+            ezenergyLowerWarningToleranceEditor.Value = (decimal)lwValue;
+            upperWarningEnergyLine.Value = uwValue;
+            lowerWarningEnergyLine.Value = lwValue;
             ezenergyUpperToleranceEditor.IsEnabled = false;
             ezenergyUpperToleranceEditor.IsEnabled = true;
         }

@@ -67,6 +67,11 @@ namespace Audit
 
             // Redraw the line
             lowerTolerenceEnergyLine.Value = (double)ezenergyLowerToleranceEditor.Value;
+            // The warnings the handler may have raised are shown in their editors and lines too.
+            ezenergyUpperWarningToleranceEditor.Value = (decimal)euw;
+            ezenergyLowerWarningToleranceEditor.Value = (decimal)elw;
+            upperWarningEnergyLine.Value = euw;
+            lowerWarningEnergyLine.Value = elw;
         }
 
 
