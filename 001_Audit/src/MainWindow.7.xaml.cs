@@ -682,12 +682,20 @@ namespace Audit
                 if ((bool)e.Value && cm.HasCurveData)
                 {
                     // The continuation is not tied to the UI thread, so UpdateCharts is sent back
-                    // through the dispatcher.
-                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(cm.Id).ContinueWith(t => Application.Current.Dispatcher.Invoke(UpdateCharts));
+                    // through the dispatcher. A failed load is logged before the redraw.
+                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(cm.Id).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted) Logger.Log("curve loading error", LogType.Error, t.Exception);
+                        Application.Current.Dispatcher.Invoke(UpdateCharts);
+                    });
                 }
                 else
                 {
-                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(Guid.Empty).ContinueWith(t => Application.Current.Dispatcher.Invoke(UpdateCharts));
+                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(Guid.Empty).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted) Logger.Log("curve loading error", LogType.Error, t.Exception);
+                        Application.Current.Dispatcher.Invoke(UpdateCharts);
+                    });
                 }
 
                 measurementGrid.IsEnabled = true;
