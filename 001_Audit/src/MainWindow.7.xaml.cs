@@ -67,6 +67,11 @@ namespace Audit
 
             // Redraw the line
             lowerTolerenceEnergyLine.Value = (double)ezenergyLowerToleranceEditor.Value;
+            // The warnings the handler may have raised are shown in their editors and lines too.
+            ezenergyUpperWarningToleranceEditor.Value = (decimal)euw;
+            ezenergyLowerWarningToleranceEditor.Value = (decimal)elw;
+            upperWarningEnergyLine.Value = euw;
+            lowerWarningEnergyLine.Value = elw;
         }
 
 
@@ -677,12 +682,20 @@ namespace Audit
                 if ((bool)e.Value && cm.HasCurveData)
                 {
                     // The continuation is not tied to the UI thread, so UpdateCharts is sent back
-                    // through the dispatcher.
-                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(cm.Id).ContinueWith(t => Application.Current.Dispatcher.Invoke(UpdateCharts));
+                    // through the dispatcher. A failed load is logged before the redraw.
+                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(cm.Id).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted) Logger.Log("curve loading error", LogType.Error, t.Exception);
+                        Application.Current.Dispatcher.Invoke(UpdateCharts);
+                    });
                 }
                 else
                 {
-                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(Guid.Empty).ContinueWith(t => Application.Current.Dispatcher.Invoke(UpdateCharts));
+                    await mainViewModel.CompleteMeasurementsViewModel.GraphCurvesAsync(Guid.Empty).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted) Logger.Log("curve loading error", LogType.Error, t.Exception);
+                        Application.Current.Dispatcher.Invoke(UpdateCharts);
+                    });
                 }
 
                 measurementGrid.IsEnabled = true;
