@@ -99,16 +99,17 @@ namespace Audit
                      {
                         var serial = "";
                         // The fallback treats everything from index 10 of the tag as the serial
-                        // and only looks at records whose type is DeviceType.EZ.
-                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)))
+                        // and only looks at records of the energy gauge type, whose columns these are.
+                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)))
                         {
                            // The same query runs twice; both calls return the same first record,
-                           // giving its type name, a space and its serial.
-                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
-                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
+                           // giving its type name, a space and its serial, e.g. "EZEnergy 77".
+                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
+                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
                         }
                         // The tag from index 3 with "EZ" in front is the text the built serial
-                        // label has to equal before the serial-only lookup runs.
+                        // label has to equal before the serial-only lookup runs: the tag
+                        // "EZ Energy 77" gives "EZEnergy 77".
                         var modifiedEZName = "EZ" + targetDeviceName.Substring(3);
 
                         //legacy device
@@ -139,10 +140,10 @@ namespace Audit
                      catch (NullReferenceException)
                      {
                         var serial = "";
-                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)))
+                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)))
                         {
-                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
-                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
+                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
+                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
                         }
                         var modifiedEZName = "EZ" + targetDeviceName.Substring(3);
 
@@ -171,10 +172,10 @@ namespace Audit
                      catch (NullReferenceException)
                      {
                         var serial = "";
-                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)))
+                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)))
                         {
-                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
-                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
+                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
+                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
                         }
 
                         var modifiedEZName = "EZ" + targetDeviceName.Substring(3);
@@ -201,10 +202,10 @@ namespace Audit
                      catch (NullReferenceException)
                      {
                         var serial = "";
-                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)))
+                        if (currentMeasurement.Measurements.Any(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)))
                         {
-                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
-                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZ && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
+                           serial = currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Type.ToString()
+                             + " " + currentMeasurement.Measurements.Where(m => m.EZDevice_Type == DeviceType.EZEnergy && m.EZDevice_Serial == targetDeviceName.Substring(10)).FirstOrDefault().EZDevice_Serial.ToString();
                         }
                         var modifiedEZName = "EZ" + targetDeviceName.Substring(3);
 
