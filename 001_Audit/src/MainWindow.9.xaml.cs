@@ -231,7 +231,8 @@ namespace Audit
                     {
                         // A dynamometer always gets all four columns together. They are added only
                         // when none of the four exists, so if any one already exists none are
-                        // touched.
+                        // added; a later run only shows those whose reading type the filter now
+                        // holds.
                         case DeviceType.Dynamometer:
                             var dynoEnergyColumn = measurementGrid.Columns.FirstOrDefault(c => c.FieldName == device.Name + "EnergyMeas");
                             var dynoForceColumn = measurementGrid.Columns.FirstOrDefault(c => c.FieldName == device.Name + "Force");
@@ -364,6 +365,16 @@ namespace Audit
                                     });
                                 }
 
+                            }
+                            else
+                            {
+                                // A column created hidden is shown once the filter holds this
+                                // device's readings of its type, by the same tests as above.
+                                Func<MeasurementType, bool> hasReadings = type => mainViewModel.CompleteMeasurementsViewModel.FilteredMeasurements.Any(fm => fm.Measurements.Any(m => m.Type == type && m.EZDevice_Type == device.Type && m.EZDevice_Serial == device.SerialNumber));
+                                if (dynoEnergyColumn != null && hasReadings(MeasurementType.SteeringWheelDynamometer)) dynoEnergyColumn.Visible = true;
+                                if (dynoForceColumn != null && hasReadings(MeasurementType.EffortDynamometer)) dynoForceColumn.Visible = true;
+                                if (dynoSpeedColumn != null && hasReadings(MeasurementType.SpeedDynamometer)) dynoSpeedColumn.Visible = true;
+                                if (dynoAngleColumn != null && hasReadings(MeasurementType.Angle)) dynoAngleColumn.Visible = true;
                             }
                             // After the dynamometer case, the columns for this device are
                             // complete, whether they were added visible, hidden or not at all.
