@@ -120,7 +120,7 @@ namespace Audit
                     if (e.Value != null)
                     {
                         var measurement = mainViewModel.CompleteMeasurementsViewModel.FilteredMeasurements.ElementAtOrDefault(e.ListSourceIndex);
-                        var test = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualVelocity && m.RawValue == (double)e.Value);
+                        var test = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.Angle && m.RawValue == (double)e.Value);
                         if (test != null)
                             e.DisplayText = string.Format("{0:n2} {1}", e.Value, "deg");
                     }
@@ -234,7 +234,7 @@ namespace Audit
                     // becomes or stays visible when it is already visible or the new row has a
                     // value in it, except the fixed door and status columns. Nothing changes while
                     // auto-update is off or during startup.
-                    if (measurementGrid.GetSelectedRowHandles()[0] > 0)
+                    if (measurementGrid.GetSelectedRowHandles().Length != 0 && measurementGrid.GetSelectedRowHandles()[0] > 0)
                     {
                         foreach (GridColumn c in measurementGrid.Columns)
                         {
@@ -260,7 +260,8 @@ namespace Audit
                     }
                     else
                     {
-                        // When the selected handle is 0, visibility is recomputed from scratch.
+                        // When the selected handle is 0, or the grid selected no row, visibility
+                        // is recomputed from scratch.
                         // Each data column is hidden, then rows are scanned from handle 0 until
                         // GetRow returns null, and the column is shown at the next visible
                         // position on its first non-null value. Visible fixed columns take their
@@ -383,7 +384,11 @@ namespace Audit
                             }
                             catch
                             {
-
+                                // No door row is selected: nothing is deleted and the window is
+                                // given back.
+                                progressControl.Visibility = Visibility.Hidden;
+                                IsEnabled = true;
+                                return;
                             }
                             var locToBeDeleted = mainViewModel.DataContext.Locations.Local[selectedRow];
                             // The door is taken out of view and, if active, deselected before
