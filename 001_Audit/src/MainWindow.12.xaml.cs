@@ -471,7 +471,16 @@ namespace Audit {
             {
                 ((TableView)measurementGrid.View).AutoWidth = false;
                 ((TableView)measurementGrid.View).BestFitColumns();
-                ((TableView)measurementGrid.View).ExportToXlsx(saveDialog.FileName, xlsxPrintOptions);
+                // A file that cannot be written is reported as in the CSV export, and the
+                // grid's AutoWidth is turned back on either way.
+                try
+                {
+                    ((TableView)measurementGrid.View).ExportToXlsx(saveDialog.FileName, xlsxPrintOptions);
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.Forms.MessageBox.Show(ex.Message, ex.GetType().ToString(), System.Windows.Forms.MessageBoxButtons.OK);
+                }
                 ((TableView)measurementGrid.View).AutoWidth = true;
             }
         }
@@ -486,7 +495,14 @@ namespace Audit {
 
             if (saveDialog.ShowDialog() == true)
             {
-                ((TableView)locationsGrid.View).ExportToCsv(saveDialog.FileName, csvPrintOptions);
+                try
+                {
+                    ((TableView)locationsGrid.View).ExportToCsv(saveDialog.FileName, csvPrintOptions);
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.Forms.MessageBox.Show(ex.Message, ex.GetType().ToString(), System.Windows.Forms.MessageBoxButtons.OK);
+                }
             }
         }
         /// <summary>
@@ -503,7 +519,14 @@ namespace Audit {
             {
                 ((TableView)locationsGrid.View).AutoWidth = false;
                 ((TableView)locationsGrid.View).BestFitColumns();
-                ((TableView)locationsGrid.View).ExportToXlsx(saveDialog.FileName, xlsxPrintOptions);
+                try
+                {
+                    ((TableView)locationsGrid.View).ExportToXlsx(saveDialog.FileName, xlsxPrintOptions);
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.Forms.MessageBox.Show(ex.Message, ex.GetType().ToString(), System.Windows.Forms.MessageBoxButtons.OK);
+                }
                 ((TableView)locationsGrid.View).AutoWidth = true;
             }
         }
