@@ -117,60 +117,74 @@ namespace Audit {
         /// Returns the image for a location name by exact, case-sensitive comparison against nine
         /// door, window and trunk names plus "Default Door". Any other string, including null
         /// (string == null is simply false), falls through to the NoDoor image. Every call builds a
-        /// fresh WPF BitmapSource from the resource bitmap's GDI handle, so results are not cached
-        /// between calls.
+        /// fresh WPF BitmapSource from the resource bitmap's GDI handle, which is then deleted, so
+        /// results are not cached between calls.
         /// </summary>
         private System.Windows.Media.ImageSource FindRightImage(String q)
         {
             if (q == "Left Front Door")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftDoor.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             if (q == "Left Rear Door")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftDoor.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             if (q == "Right Front Door")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightDoor.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             if (q == "Right Rear Door")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightDoor.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             if (q == "Trunk")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.Trunk.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.Trunk.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             if (q == "Left Front Window")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftWindow.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             if (q == "Left Rear Window")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftWindow.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             if (q == "Right Front Window")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightWindow.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             if (q == "Right Rear Window")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightWindow.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             if (q == "Default Door")
                 return
-                    Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.carbutton.GetHbitmap(), IntPtr.Zero,
+                    CreateBitmapSourceFromHBitmap(Properties.Resources.carbutton.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             // Fallback for every unmatched name, so the method never returns null.
-            return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.NoDoor.GetHbitmap(), IntPtr.Zero,
+            return CreateBitmapSourceFromHBitmap(Properties.Resources.NoDoor.GetHbitmap(), IntPtr.Zero,
                 System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
+        /// <summary>
+        /// Imaging.CreateBitmapSourceFromHBitmap copies the bitmap, so the GDI handle that
+        /// GetHbitmap made is deleted right after.
+        /// </summary>
+        private static BitmapSource CreateBitmapSourceFromHBitmap(IntPtr bitmap, IntPtr palette, System.Windows.Int32Rect sourceRect, BitmapSizeOptions sizeOptions)
+        {
+            var source = Imaging.CreateBitmapSourceFromHBitmap(bitmap, palette, sourceRect, sizeOptions);
+            DeleteObject(bitmap);
+            return source;
         }
 
         /// <summary>
@@ -326,11 +340,12 @@ namespace Audit {
 
         /// <summary>
         /// Moves focus on only when the popup closes with SelectedItemValue and EditValue equal as
-        /// strings, so an item value of 5 and an edit value "5" count as a match.
+        /// strings, so an item value of 5 and an edit value "5" count as a match. With no item
+        /// selected focus stays.
         /// </summary>
         private void ComboBoxEdit_PopupClosed(object sender, ClosePopupEventArgs e)
         {
-            if (((ComboBoxEdit)sender).SelectedItemValue.ToString() == ((ComboBoxEdit)sender).EditValue.ToString())
+            if (((ComboBoxEdit)sender).SelectedItemValue != null && ((ComboBoxEdit)sender).SelectedItemValue.ToString() == ((ComboBoxEdit)sender).EditValue?.ToString())
             {
                 SetFocusedElementCB();
             }
@@ -386,7 +401,7 @@ namespace Audit {
             if (multimodeAngle > 99.99)
             {
                 multimodeAngle = 99.99;
-                ezenergyMaxAngleEditor.Value = (decimal)99.99;
+                ezEnergyMultimodeEditor.Value = (decimal)99.99;
                 App.SessionSettings.EzEnergyMmAngleBase = multimodeAngle;
             }
 
@@ -473,7 +488,7 @@ namespace Audit {
             if (upperWarning > 99.99)
             {
                 upperWarning = 99.99;
-                ezenergyLowerToleranceEditor.Value = (decimal)99.99;
+                ezenergyUpperWarningToleranceEditor.Value = (decimal)99.99;
                 App.SessionSettings.EzEnergyUwBase = upperWarning;
             }
             foreach (EZSimpleDevice dev in mainViewModel.Connect.Devices)
@@ -502,7 +517,7 @@ namespace Audit {
             if (lowerWarning > 99.99)
             {
                 lowerWarning = 99.99;
-                ezenergyLowerToleranceEditor.Value = (decimal)99.99;
+                ezenergyLowerWarningToleranceEditor.Value = (decimal)99.99;
                 App.SessionSettings.EzEnergyLwBase = lowerWarning;
             }
             foreach (EZSimpleDevice dev in mainViewModel.Connect.Devices)
