@@ -77,17 +77,19 @@ namespace Audit
         }
 
         /// <summary>
-        /// Target unit comes only from PressureUnits; e.g. 10 with Pascal (Hectopascals) gives 1000, and 10
-        /// with MillimetersOfMercury gives about 7.5.
+        /// Target unit comes only from PressureUnits; e.g. 10 with Pascal gives 1000, 10 with
+        /// MillimetersOfMercury gives about 7.5, and 10 with MillimetersWater gives about 102.
         /// </summary>
         public static double ConvertPressureUnits(double valueAsMillibar)
         {
             switch (App.SessionSettings.PressureUnits)
             {
-                case UnitsOfMeasurement.Hectopascals:
+                case UnitsOfMeasurement.Pascal:
                     return valueAsMillibar * 100;
                 case UnitsOfMeasurement.MillimetersOfMercury:
                     return valueAsMillibar * .7500637554192;
+                case UnitsOfMeasurement.MillimetersWater:
+                    return valueAsMillibar * 10.197162129779;
                 default:
                     return valueAsMillibar;
             }
@@ -112,7 +114,7 @@ namespace Audit
 
         /// <summary>
         /// Reverses the speed conversions; e.g. 2.5 with MillimeterPerSecond gives 2500, and 1 with
-        /// FeetPerSecond gives 304.8. The Degrees case multiplies by EzEnergyRaBase*1000*OurPI/180,
+        /// FeetPerSecond gives 304.8. The DegreesPerSecond case multiplies by EzEnergyRaBase*1000*OurPI/180,
         /// the inverse of the DegreesPerSecond scaling.
         /// </summary>
         public static double SpeedUnitsToBase(double value, UnitsOfMeasurement currentUnit)
@@ -123,7 +125,7 @@ namespace Audit
                     return value * 1000;
                 case UnitsOfMeasurement.FeetPerSecond:
                     return value * 304.8;
-                case UnitsOfMeasurement.Degrees:
+                case UnitsOfMeasurement.DegreesPerSecond:
                     return (App.SessionSettings.EzEnergyRaBase * 1000) * value * (OurPI / 180);
                 default:
                     return value;
