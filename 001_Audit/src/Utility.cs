@@ -9,6 +9,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using CalvoMex.EZAnything.Data;
 using Image = System.Windows.Controls.Image;
@@ -17,10 +18,18 @@ namespace Audit
 {
     public class Utility
     {
+        /// <summary>
+        /// One generator for every call: generators seeded within the same clock tick would give
+        /// the same sequence.
+        /// </summary>
+        private static readonly Random random = new Random((int) DateTime.Now.Ticks);
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         //Random number generator
         public static double GetRandomNumber(double minimum, double maximum)
         {
-            var random = new Random((int) DateTime.Now.Ticks);
             // NextDouble lies in [0, 1), so the result lies in [minimum, maximum); for minimum 2
             // and maximum 5, a draw of 0.5 gives 0.5*3+2 = 3.5.
             return random.NextDouble()*(maximum - minimum) + minimum;
@@ -291,49 +300,58 @@ namespace Audit
         /// </summary>
         public static System.Windows.Media.Imaging.BitmapSource GetDoorIcon(string doorName)
         {
-            switch (doorName)
+            IntPtr hBitmap = IntPtr.Zero;
+            try
             {
-                case "Left Front Door":
-                    // GetHbitmap yields a GDI bitmap handle that CreateBitmapSourceFromHBitmap
-                    // copies into a WPF BitmapSource; IntPtr.Zero means no palette and
-                    // Int32Rect.Empty takes the whole image.
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftDoor.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Left Rear Door":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftDoor.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Right Front Door":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightDoor.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Right Rear Door":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightDoor.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Left Front Window":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftWindow.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Right Front Window":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightWindow.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Left Rear Window":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftWindow.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Right Rear Window":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightWindow.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                case "Trunk":
-                    return Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.Trunk.GetHbitmap(), IntPtr.Zero,
-                                                                 System.Windows.Int32Rect.Empty,
-                                                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                default:
-                    return null;
+                switch (doorName)
+                {
+                    case "Left Front Door":
+                        // GetHbitmap yields a GDI bitmap handle that CreateBitmapSourceFromHBitmap
+                        // copies into a WPF BitmapSource; IntPtr.Zero means no palette and
+                        // Int32Rect.Empty takes the whole image.
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.FrontLeftDoor.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Left Rear Door":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.RearLeftDoor.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Right Front Door":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.FrontRightDoor.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Right Rear Door":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.RearRightDoor.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Left Front Window":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.FrontLeftWindow.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Right Front Window":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.FrontRightWindow.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Left Rear Window":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.RearLeftWindow.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Right Rear Window":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.RearRightWindow.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    case "Trunk":
+                        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap = Properties.Resources.Trunk.GetHbitmap(), IntPtr.Zero,
+                                                                     System.Windows.Int32Rect.Empty,
+                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    default:
+                        return null;
+                }
+            }
+            finally
+            {
+                // The BitmapSource holds its own copy, so the GDI handle is deleted here.
+                DeleteObject(hBitmap);
             }
         }
 
