@@ -94,9 +94,9 @@ namespace Audit
             startButton.IsEnabled = true;
             stopButton.IsEnabled = false;
             stopdownloadButton.IsEnabled = false;
-            // Baseline for detecting new measurements; reading Last requires at least one complete
-            // measurement to exist.
-            lastId = mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last().Id;
+            // Baseline for detecting new measurements; with no complete measurement yet it is
+            // Guid.Empty, which no measurement has.
+            lastId = mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Select(m => m.Id).LastOrDefault();
         }
 
               
@@ -184,13 +184,14 @@ namespace Audit
             }
             timerTextBlock.Text = seconds.ToString();
 
-            lastId = mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last().Id;
+            lastId = mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Select(m => m.Id).LastOrDefault();
         }
 
         /// <summary>
         /// Ends the run and marks a download as requested, so the next ready event with a new
         /// measurement Id downloads it. Count is cleared to allow that one download. For EzAudit,
-        /// the pressure series names are set from the current newest measurement before the reset.
+        /// the pressure series names are set from the current newest measurement, if any, before
+        /// the reset.
         /// </summary>
         private async void stopDownloadButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -210,7 +211,10 @@ namespace Audit
             }
             else if (device.Type == DeviceType.EzAudit)
             {
-                mainWindow.SetPressureSeriesNames(mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last());
+                if (mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Count() > 0)
+                {
+                    mainWindow.SetPressureSeriesNames(mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last());
+                }
                 seconds = 10;
             }
             timerTextBlock.Text = seconds.ToString();
@@ -258,23 +262,23 @@ namespace Audit
             }
 
         
-            if (count == 0 && download && lastId != mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last().Id)
+            if (count == 0 && download && lastId != mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Select(m => m.Id).LastOrDefault())
             {
                 count++;
                 
                 mainViewModel.ManualMode = true;
                 mainWindow.EnableSplashScreen(true);
 
-                // Charts update only after a successful download; if either step fails, the tab
-                // switch and splash removal still run.
+                // Charts update only after a successful download; if either step fails, the user
+                // is told, and the tab switch and splash removal still run.
                 try
                 {
                     await mainViewModel.DownloadData();
                     mainWindow.UpdateCharts();
                 }
-                catch
+                catch (Exception ex)
                 {
-                    
+                    DXMessageBox.Show("Data unable to download. " + ex.Message);
                 }
 
 
@@ -292,7 +296,7 @@ namespace Audit
                 mainWindow.EnableSplashScreen(false);               
             }
 
-            lastId = mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Last().Id;
+            lastId = mainViewModel.CompleteMeasurementsViewModel.CompleteMeasurements.Select(m => m.Id).LastOrDefault();
 
             System.Windows.Application.Current.Dispatcher.Invoke(
                     new Action(
@@ -322,13 +326,14 @@ namespace Audit
 
 
         /// <summary>
-        /// Undoes the constructor's setup in order: manual mode off, session ended, record button
-        /// unchecked and event handlers removed. Then the mode and units are restored from settings
-        /// and the device is reconfigured before IsManual is cleared on the UI thread.
+        /// Undoes the constructor's setup in order: countdown timer released, manual mode off,
+        /// session ended, record button unchecked and event handlers removed. Then the mode and
+        /// units are restored from settings and the device is reconfigured before IsManual is
+        /// cleared on the UI thread.
         /// </summary>
         private void OnClose(object sender, CancelEventArgs e)
         {
-       
+            timer.Dispose();
             mainViewModel.Connect.Select(device).TriggerManualMode(false);
             mainViewModel.Connect.Select(device).EndSession();
             mainWindow.recordDataButton.IsChecked = false;
