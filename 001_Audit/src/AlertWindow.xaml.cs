@@ -69,10 +69,12 @@ namespace Audit
         /// <summary>
         /// Places the window off-screen at the right edge and slides it up over 3 seconds. Example:
         /// screen height 1080 and working area 1040 give an offset of 40, so with Height 100 and
-        /// count 2, targetY is 1080 - 200 - 40 = 840.
+        /// count 2, targetY is 1080 - 200 - 40 = 840. Runs on the first activation only, so
+        /// clicking the alert later does not restart the slide and fade.
         /// </summary>
         private void DXWindow_Activated(object sender, EventArgs e)
         {
+            Activated -= DXWindow_Activated;
             var screen = WF.Screen.PrimaryScreen.Bounds;
             var taskbarOffset = screen.Height - WF.Screen.PrimaryScreen.WorkingArea.Height;
 

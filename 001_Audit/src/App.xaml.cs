@@ -158,12 +158,14 @@ namespace Audit
             Bitmap printscreen = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, PixelFormat.Format32bppArgb);
             System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(printscreen as Image);
             graphics.CopyFromScreen(Screen.PrimaryScreen.Bounds.X, Screen.PrimaryScreen.Bounds.Y, 0, 0, Screen.PrimaryScreen.Bounds.Size, CopyPixelOperation.SourceCopy);
+            graphics.Dispose();
             string screenshotDest = Path.Combine(Settings.AppFullPath, @"Logging\TempException\" + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + " Screenshot.png");
             try
             {
                 printscreen.Save(screenshotDest, ImageFormat.Png);
             }
             catch (Exception e) { }
+            printscreen.Dispose();
             #endregion
 
             #region Compress Zip

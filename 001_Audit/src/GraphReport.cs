@@ -34,8 +34,10 @@ namespace Audit
             Picture = new XRPictureBox();
 
             // The stream is read here and the decoded image is copied into a new Bitmap, so s must
-            // be positioned at the image data.
-            var image = new Bitmap(Image.FromStream(s, false, false));
+            // be positioned at the image data; the decoded image is then released.
+            Bitmap image;
+            using (var decoded = Image.FromStream(s, false, false))
+                image = new Bitmap(decoded);
             
             Picture.Location = new Point(10, 10);
             Picture.Size = new Size(Detail.Width, Detail.Height);
