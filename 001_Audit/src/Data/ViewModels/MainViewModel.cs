@@ -145,9 +145,9 @@ namespace Audit.Data.ViewModels
                         d => (d.Type == DeviceType.EZForceTrack || d.Type == DeviceType.EZPressureTrack) &&
                              (d.SessionActive || d.Mode == DeviceMode.EZPunch))
                     .ToList();
-            // The newest complete measurement is the download target. Last() needs the collection
-            // to be non-empty; the null check below covers only a null last element.
-            var targetCm = CompleteMeasurementsViewModel.CompleteMeasurements.Last();
+            // The newest complete measurement is the download target; with none yet it is null,
+            // and the check below tells the user there are no curves to download.
+            var targetCm = CompleteMeasurementsViewModel.CompleteMeasurements.LastOrDefault();
             int totalProgress = (2*devices.Where(m => m.Type == DeviceType.EZForceTrack).Count()) +
                                 (devices.Where(m => m.Type == DeviceType.EZPressureTrack).Count());
             SetupProgess(totalProgress + 1);
@@ -706,24 +706,26 @@ namespace Audit.Data.ViewModels
                          m.Type == MeasurementType.EZForceTrackEnergy);
                 try
                 {
-                    // Finds a complete measurement whose location matches and collects its curve
-                    // points. The break stops the search at the first match, so at most one
-                    // complete measurement is collected.
+                    // Collects every complete measurement whose location matches, with its curve
+                    // points. One with no readings has no location and matches none.
                     foreach (CompleteMeasurement cm in DataContext.CompleteMeasurements)
                     {
-                        if (cm.GetLocation().Id == location.Id)
+                        if (cm.GetLocation()?.Id == location.Id)
                         {
                             curvedataToDelete.AddRange(
                                 DataContext.CurveData.Where(d => d.CompleteMeasurementId == cm.Id));
                             measurementsToDelete.Add(cm);
-                            break;
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
                     // Any exception during the search abandons the whole delete before anything is
-                    // removed or saved.
+                    // removed or saved, and the user is told.
+                    Logger.Log("delete location", LogType.Error, e);
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                        DXMessageBox.Show("The door could not be deleted.", "Error", MessageBoxButton.OK,
+                            MessageBoxImage.Error)));
                     return;
                 }
                 DataContext.CurveData.RemoveRange(curvedataToDelete);
@@ -867,7 +869,8 @@ namespace Audit.Data.ViewModels
         /// name and value pair per device, then a time column taken from the first device. Devices
         /// are found through the measurement's pressure measurements by name, and each device's
         /// points are sorted by time. Rows are matched by index, so row i joins the i-th point of
-        /// every device. An unknown id, or a measurement with no pressure devices, writes nothing.
+        /// every device, and a device with fewer points than the first leaves its cells empty. An
+        /// unknown id, or a measurement with no pressure devices, writes nothing.
         /// </summary>
         public Task ExportPressureData(bool isCsv, string path, Guid id)
         {
@@ -911,13 +914,14 @@ namespace Audit.Data.ViewModels
                                 }
                                 streamWriter.WriteLine("time(ms)");
                                 // The first device sets the row count, and each row reads index i
-                                // from every device's list.
+                                // from every device's list; a device with fewer points leaves its
+                                // fields empty.
                                 for (var i = 0; i < pressureData[0].Count; i++)
                                 {
                                     var csv = "";
                                     for (var j = 0; j < pressureDevices.Count; j++)
                                     {
-                                        csv += pressureData[j][i].DeviceName + "," + pressureData[j][i].ActualValue + ",";
+                                        csv += pressureData[j].ElementAtOrDefault(i)?.DeviceName + "," + pressureData[j].ElementAtOrDefault(i)?.ActualValue + ",";
                                     }
                                     streamWriter.WriteLine(csv + pressureData[0][i].Time);
                                 }
@@ -972,9 +976,9 @@ namespace Audit.Data.ViewModels
                                 currentLetter = 0;
                                 for (var j = 0; j < pressureDevices.Count; j++)
                                 {
-                                    worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[j][i].DeviceName;
+                                    worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[j].ElementAtOrDefault(i)?.DeviceName;
                                     currentLetter++;
-                                    worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[j][i].ActualValue;
+                                    worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[j].ElementAtOrDefault(i)?.ActualValue;
                                     currentLetter++;
                                 }
                                 worksheet.Cells[alphabet[currentLetter] + (i + 2).ToString()].Value = pressureData[0][i].Time;
