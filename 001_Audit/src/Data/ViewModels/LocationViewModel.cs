@@ -4,8 +4,7 @@
  * both sets and hooks change handlers on every location and vehicle. Activating a location,
  * whether from the UI or from CreateOrActivateLocation, runs through location_PropertyChanged,
  * which clears the other active flags and moves SelectedLocation. CreateVehicle finds or builds a
- * vehicle and then awaits CreateOrActivateLocation, which runs on a worker thread and sends
- * collection changes and message boxes to the UI dispatcher.
+ * vehicle and then awaits CreateOrActivateLocation, which runs on the UI dispatcher.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -77,11 +76,6 @@ namespace Audit.Data.ViewModels
             locations.Include(l => l.Vehicle);
             locations.Include(l => l.Measurements);
             vehicles.Include(d => d.Locations);
-
-            foreach (var location in Locations)
-            {
-                location.PropertyChanged += location_PropertyChanged;
-            }
 
             foreach (var location in Locations)
             {
@@ -184,12 +178,12 @@ namespace Audit.Data.ViewModels
             {
                 // Without a name, the vehicle is numbered one past the highest three-digit suffix
                 // after the ten-character NewVehicle prefix; for example NewVehicle007 gives
-                // NewVehicle008. A suffix that does not parse falls back to the vehicle count plus
-                // one.
+                // NewVehicle008. A suffix that does not parse counts as the vehicle count plus one.
+                // Vehicles not saved yet count too.
                 if (name == "")
                 {
                     var i = 1;
-                    foreach (var d in vehicles)
+                    foreach (var d in vehicles.Local)
                         if (d.Name.Contains("NewVehicle"))
                         {
                             try
@@ -201,7 +195,7 @@ namespace Audit.Data.ViewModels
                             }
                             catch (Exception)
                             {
-                                i = vehicles.Count() + 1;
+                                i = Math.Max(i, vehicles.Local.Count + 1);
                             }
                         }
                     currentVehicle = new Vehicle("NewVehicle" + i.ToString().PadLeft(3, '0'), vin, description);
@@ -227,12 +221,12 @@ namespace Audit.Data.ViewModels
         }
 
         /// <summary>
-        /// Runs on the thread pool, so each change to the bound collection and each message box is
-        /// sent through Application.Current.Dispatcher.
+        /// Runs on the UI dispatcher, where the context, the bound collection and the selection
+        /// belong; the dispatcher calls inside run at once there.
         /// </summary>
         public Task<Result> CreateOrActivateLocation(string name)
         {
-            return Task.Run(() =>
+            return Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 if (vehicles.Local.Any())
                 {
@@ -311,7 +305,7 @@ namespace Audit.Data.ViewModels
                 });
                 
                 return Result.Failure;
-            });
+            }).Task;
         }
     }
 }
