@@ -5,9 +5,10 @@
  * currentCompleteMeasurement. A closed record is added to the local cache of the
  * complete-measurement set, stamped with door and vehicle data, pushed into the speed and energy
  * graph collections, and announced with an "UpdateDatabase" change notification. The timer
- * callback and the Task.Run work run off the UI thread, so every change to a bound collection goes
- * through the application Dispatcher. GraphCurves rebuilds the curve lists for a chosen record and
- * derives moving averages of force and speed from them.
+ * callback closes its record on the UI thread, where device events arrive. The Task.Run work runs
+ * off the UI thread, so every change to a bound collection goes through the application
+ * Dispatcher. GraphCurves rebuilds the curve lists for a chosen record and derives moving averages
+ * of force and speed from them.
  */
 using System;
 using System.Collections.Generic;
@@ -243,7 +244,7 @@ namespace Audit.Data.ViewModels
                 {
                     // Where is lazy, so this filter runs when AddRange enumerates it inside the
                     // dispatcher call, on the UI thread.
-                    var addedDeasurements = measurements.Where(m => m.Type == MeasurementType.EZ && m.Location.IsActive);
+                    var addedDeasurements = measurements.Where(m => m.Type == MeasurementType.EZ && m.Location?.IsActive == true);
                     // Send is the highest dispatcher priority, so this append runs ahead of other
                     // queued UI work while the caller waits.
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
@@ -264,7 +265,7 @@ namespace Audit.Data.ViewModels
             {
                 if (App.SessionSettings.ShowActiveDoorOnlyInEnergyGraph)
                 {
-                    var addedMeasurements = measurements.Where(m => m.Type == MeasurementType.Energy && m.Location.IsActive);
+                    var addedMeasurements = measurements.Where(m => m.Type == MeasurementType.Energy && m.Location?.IsActive == true);
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         CurrentEnergyGraphData.AddRange(addedMeasurements);
@@ -303,7 +304,7 @@ namespace Audit.Data.ViewModels
 
         /// <summary>
         /// Runs on a thread-pool thread. A viewed location gets its records and readings added to
-        /// the graphs; otherwise they are removed. Exceptions are discarded in both branches.
+        /// the graphs; otherwise they are removed. Exceptions in both branches are logged.
         /// </summary>
         public System.Threading.Tasks.Task FilterMeasurementsByLocation(Location location)
         {
@@ -322,8 +323,9 @@ namespace Audit.Data.ViewModels
                             FilteredMeasurements.AddRange(cm);
                         });
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Logger.Log("show location", LogType.Error, ex);
                     }
                 }
                 else if (!location.IsViewed)
@@ -342,23 +344,31 @@ namespace Audit.Data.ViewModels
                             FilteredMeasurements.RemoveRange(cm);
                         });
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Logger.Log("hide location", LogType.Error, ex);
                     }
                 }
             });
         }
 
         /// <summary>
-        /// Fires on a thread-pool thread when the window ends before the record filled up. Under
-        /// the lock it stops the timer, notes active-session devices with no reading in the record,
-        /// then closes the record the same way as the complete path. The warning is shown only
-        /// after the lock is released.
+        /// Fires on a thread-pool thread when the window ends before the record filled up, and
+        /// passes itself to the UI thread, where device events arrive and take the same lock.
+        /// There, under the lock, it stops the timer, notes active-session devices with no reading
+        /// in the record, then closes the record the same way as the complete path. The warning is
+        /// shown only after the lock is released.
         /// </summary>
         private void MeasurementTimerComplete(object sender, System.Timers.ElapsedEventArgs e)
         {
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
+            {
+                // The timer thread holds no lock while it waits, so it cannot block a device
+                // event on the UI thread that waits for the lock.
+                System.Windows.Application.Current.Dispatcher.Invoke(() => MeasurementTimerComplete(sender, e));
+                return;
+            }
             var deviceList = "";
-            var measuredDevices = currentCompleteMeasurement.Measurements.Select(m => m.Device.Name).ToList();
 
             lock (MeasurementLocker)
             {
@@ -367,6 +377,7 @@ namespace Audit.Data.ViewModels
                     try
                     {
                         measurementTimer.Stop();
+                        var measuredDevices = currentCompleteMeasurement.Measurements.Select(m => m.Device.Name).ToList();
                         // Matches by device name; e.g. with active devices A, B and C and readings
                         // only from A, the list becomes "B, C, ".
                         foreach (var device in latestConnectedDevices.Where(d => d.SessionActive).Select(d => d.Name))
@@ -380,11 +391,19 @@ namespace Audit.Data.ViewModels
                         if (currentCompleteMeasurement != null)
                         {
                             // Door and vehicle fields are copied from the location of the record's
-                            // first reading.
-                            currentCompleteMeasurement.Location = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Name;
-                            currentCompleteMeasurement.Vin = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Vehicle.Vin;
-                            currentCompleteMeasurement.Description = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Vehicle.Description;
-                            currentCompleteMeasurement.Vehicle = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Vehicle.Name;
+                            // first reading; without one, the complete path's placeholders are used.
+                            if (currentCompleteMeasurement.GetLocation() != null)
+                            {
+                                currentCompleteMeasurement.Location = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Name;
+                                currentCompleteMeasurement.Vin = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Vehicle.Vin;
+                                currentCompleteMeasurement.Description = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Vehicle.Description;
+                                currentCompleteMeasurement.Vehicle = currentCompleteMeasurement.Measurements.FirstOrDefault().Location.Vehicle.Name;
+                            }
+                            else
+                            {
+                                currentCompleteMeasurement.Location = "Default Door";
+                                currentCompleteMeasurement.Vehicle = "Default Vehicle";
+                            }
                             CompleteMeasurements.Add(currentCompleteMeasurement);
                             AddMeasurementsToGraphs(currentCompleteMeasurement.Measurements.ToList());
 
@@ -410,7 +429,7 @@ namespace Audit.Data.ViewModels
             {
                 // Drops the trailing ", ", turning "B, C, " into "B, C".
                 deviceList = deviceList.Substring(0, deviceList.Length - 2);
-                // The message box is modal and Invoke is synchronous, so the timer thread waits
+                // The message box is modal and runs on the UI thread, so the timer thread waits
                 // until the user dismisses it.
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -458,15 +477,25 @@ namespace Audit.Data.ViewModels
                         var existingMeasurementOfDevice = currentCompleteMeasurement.Measurements.FirstOrDefault(m => m.Device.Name == measurement.Device.Name);
                         if (existingMeasurementOfDevice != null)
                         {
-                            // Closes the current record as it stands and opens a new one with a
-                            // fresh window. This path adds the record without door or vehicle
-                            // data, without a graph update and without the UpdateDatabase
-                            // notification.
+                            // Closes the current record as it stands, with door and vehicle data,
+                            // graph update and UpdateDatabase notification as the other paths, and
+                            // opens a new one with a fresh window.
                             measurementTimer.Stop();
+                            if (currentCompleteMeasurement.GetLocation() != null)
+                            {
+                                currentCompleteMeasurement.UpdateVehicleInfo();
+                            }
+                            else
+                            {
+                                currentCompleteMeasurement.Location = "Default Door";
+                                currentCompleteMeasurement.Vehicle = "Default Vehicle";
+                            }
                             CompleteMeasurements.Add(currentCompleteMeasurement);
                             LastCompleteMeasurementId = currentCompleteMeasurement.Id;
+                            AddMeasurementsToGraphs(currentCompleteMeasurement.Measurements.ToList());
                             
                             currentCompleteMeasurement = null;
+                            OnPropertyChanged("UpdateDatabase");
                             currentCompleteMeasurement = new CompleteMeasurement(true);
                             measurementTimer.Start();
                             Console.WriteLine("duplicate");
