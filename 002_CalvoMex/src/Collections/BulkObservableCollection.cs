@@ -25,8 +25,9 @@ namespace CalvoMex.Collections
             //Empty
         }
 
-        public void AddRange(IEnumerable<T> items)
+        public virtual void AddRange(IEnumerable<T> items)
         {
+            items = items.ToList();
             if (!items.Any()) return;
             var startIndex = Count;
             foreach (var item in items)
@@ -39,18 +40,21 @@ namespace CalvoMex.Collections
                 items.ToList().AsReadOnly(), startIndex));
         }
 
-        public void RemoveRange(IEnumerable<T> items)
+        public virtual void RemoveRange(IEnumerable<T> items)
         {
+            items = items.Where(Items.Contains).ToList();
             if (!items.Any()) return;
             var startIndex = Items.IndexOf(items.FirstOrDefault());
+            // One Remove event with an index only describes a contiguous run in collection order.
+            var contiguous = items.Select(Items.IndexOf).SequenceEqual(Enumerable.Range(startIndex, items.Count()));
             foreach (var item in items)
             {
                 Items.Remove(item);
             }
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove,
-                items.ToList().AsReadOnly(), startIndex));
+            OnCollectionChanged(contiguous ? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove,
+                items.ToList().AsReadOnly(), startIndex) : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void ClearItems()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -69,11 +70,62 @@ namespace CalvoMex.Collections
             }
         }
 
+        /// <summary>
+        /// Changes made off the context's thread run there, so a reader on that thread never sees the list
+        /// mid-change and every event carries the indices of the list as it stands.
+        /// </summary>
+        private void OnContext(Action change)
+        {
+            if (PostRequired)
+            {
+                SynchronizationContext.Send(a => change(), null);
+            }
+            else
+            {
+                change();
+            }
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            OnContext(() => base.InsertItem(index, item));
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            OnContext(() => base.RemoveItem(index));
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            OnContext(() => base.SetItem(index, item));
+        }
+
+        protected override void MoveItem(int oldIndex, int newIndex)
+        {
+            OnContext(() => base.MoveItem(oldIndex, newIndex));
+        }
+
+        protected override void ClearItems()
+        {
+            OnContext(() => base.ClearItems());
+        }
+
+        public override void AddRange(IEnumerable<T> items)
+        {
+            OnContext(() => base.AddRange(items));
+        }
+
+        public override void RemoveRange(IEnumerable<T> items)
+        {
+            OnContext(() => base.RemoveRange(items));
+        }
+
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (PostRequired)
             {
-                SynchronizationContext.Post(a =>
+                SynchronizationContext.Send(a =>
                 {
                     lock (_locker)
                     {
