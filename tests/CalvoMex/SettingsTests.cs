@@ -43,6 +43,17 @@ namespace Audit.Tests.CalvoMex
             Assert.Equal(7, settings.GetSetting("Count", 7));
             Assert.Equal(2.5, settings.GetSetting("Factor", 2.5));
             Assert.Equal(2.5, new Settings(new List<string> { folder }, "Bad").GetSetting("Factor", 0.0));
+            Assert.Null(settings.GetSetting<string>("Label", null));
+        }
+
+        [Fact]
+        public void AFirstRunInAMissingFolderCreatesItAndKeepsTheParentEntry()
+        {
+            var subFolder = Path.Combine(folder, "new");
+            var settings = new Settings(new List<string> { subFolder }, "First", "Main");
+            settings.SetSetting("Count", 1);
+
+            Assert.Equal(new[] { "ParentWindow=Main", "Count=1" }, File.ReadAllLines(Path.Combine(subFolder, "First.data")));
         }
     }
 }

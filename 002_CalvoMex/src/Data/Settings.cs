@@ -59,7 +59,9 @@ namespace CalvoMex.Data
             if (!File.Exists(_settingsFilePath))
             {
                 Logger.Log($"File {_settingsFilePath} does not exist.", LogType.Error, null);
+                Directory.CreateDirectory(Path.GetDirectoryName(_settingsFilePath));
                 File.AppendAllText(_settingsFilePath, $"ParentWindow={parentSettingFileName}");
+                _savedSettings.Add(new Setting("ParentWindow", parentSettingFileName));
                 return;
             }
 
@@ -224,7 +226,7 @@ namespace CalvoMex.Data
             }
             if (setting == null || setting.Name != settingName) //False if the setting does not exist
             {
-                var val = defaultVal.ToString();
+                var val = defaultVal?.ToString();
                 _savedSettings.Add(new Setting(settingName, val));
                 SaveSettings();
                 return defaultVal;
@@ -283,10 +285,16 @@ namespace CalvoMex.Data
             }
             if (setting.Value == "") return defaultVal;
             var type = defaultVal.GetType().GetGenericArguments()[0];
-            if (type == typeof(string)) return setting.Value.Split(',').ToList().Cast<T>().ToList();
-            if (type == typeof(bool)) return setting.Value.Split(',').Select(bool.Parse).ToList().Cast<T>().ToList();
-            if (type == typeof(double)) return setting.Value.Split(',').Select(double.Parse).ToList().Cast<T>().ToList();
-            if (type == typeof(int)) return setting.Value.Split(',').Select(int.Parse).ToList().Cast<T>().ToList();
+            try
+            {
+                if (type == typeof(string)) return setting.Value.Split(',').ToList().Cast<T>().ToList();
+                if (type == typeof(bool)) return setting.Value.Split(',').Select(bool.Parse).ToList().Cast<T>().ToList();
+                if (type == typeof(double)) return setting.Value.Split(',').Select(double.Parse).ToList().Cast<T>().ToList();
+                if (type == typeof(int)) return setting.Value.Split(',').Select(int.Parse).ToList().Cast<T>().ToList();
+            }
+            catch (FormatException)
+            {
+            }
             return defaultVal;
         }
 
@@ -317,7 +325,7 @@ namespace CalvoMex.Data
         /// <param name="value">The saved value</param>
         public void SetSettingList<T>(string settingName, List<T> value)
         {
-            var type = value.GetType().GetGenericArguments()[0];
+            var type = typeof(T);
             if (string.IsNullOrEmpty(settingName))
                 throw new ArgumentException("settingName can't be " + settingName);
             if (value == null)
