@@ -42,12 +42,15 @@ namespace CalvoMex.Debugging
 
 			var msg = string.Format("{0} @ {3} - {1} v{4} - Exception Info: {2}" + Environment.NewLine, type.ToString(), message, task.Exception?.ToString() ?? "None", DateTime.UtcNow, Assembly.GetExecutingAssembly().GetName().Version);
 			Console.WriteLine(msg);
-			try
+			lock (LogLock)
 			{
-				File.AppendAllText(file, msg);
-			}
-			catch (Exception)
-			{
+				try
+				{
+					File.AppendAllText(file, msg);
+				}
+				catch (Exception)
+				{
+				}
 			}
 		}
 
@@ -57,12 +60,15 @@ namespace CalvoMex.Debugging
 
 			var msg = string.Format("{0} @ {3} - {1} v{4} - Exception Info: {2}" + Environment.NewLine, type.ToString(), message, task.Exception?.ToString() ?? "None", DateTime.UtcNow, Assembly.GetExecutingAssembly().GetName().Version);
 			Console.WriteLine(msg);
-			try
+			lock (LogLock)
 			{
-				File.AppendAllText(file, msg);
-			}
-			catch (Exception)
-			{
+				try
+				{
+					File.AppendAllText(file, msg);
+				}
+				catch (Exception)
+				{
+				}
 			}
 		}
 	}

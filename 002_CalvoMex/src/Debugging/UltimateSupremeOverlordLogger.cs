@@ -18,6 +18,8 @@ namespace CalvoMex.Debugging
 		{
 			try
 			{
+				// Log adds under the same lock, so no entry arrives between the copy and the removal below.
+				lock (Queue)
 				while (Queue.Any())
 				{
 					var log = Queue.First().Key;
@@ -57,7 +59,10 @@ namespace CalvoMex.Debugging
 		public static void Log(string stringToLog, string logFile = "General")
 		{
 			var pair = new KeyValuePair<string, string>(logFile, stringToLog);
-			Queue.Add(pair);
+			lock (Queue)
+			{
+				Queue.Add(pair);
+			}
 		}
 	}
 }
