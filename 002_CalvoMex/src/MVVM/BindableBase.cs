@@ -67,7 +67,7 @@ namespace CalvoMex.MVVM
             }
             // Off the dispatcher thread, the synchronous Invoke blocks the caller until the
             // handlers have run on that thread.
-            if (invokeToUiThread && dispatcher?.Thread != Thread.CurrentThread)
+            if (invokeToUiThread && dispatcher != null && dispatcher.Thread != Thread.CurrentThread)
             {
                 dispatcher.Invoke(new Action(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName))));
                 return;
