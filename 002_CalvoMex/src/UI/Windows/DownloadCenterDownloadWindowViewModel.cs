@@ -32,7 +32,7 @@ namespace CalvoMex.UI.Windows
         public void Download()
         {
              WebClient wc = new WebClient();
-             Uri address = new Uri("http://downloads.example/intdocs/SoftwareUpdates/DownloadCenter/DownloadCenter-1.0.0.0.exe");
+             Uri address = new Uri("https://downloads.example/intdocs/SoftwareUpdates/DownloadCenter/DownloadCenter-1.0.0.0.exe");
 
              string downloadFolderPath = @"C:\Users\Public\Documents\CalvoMex\DownloadCenter";
              System.IO.Directory.CreateDirectory(downloadFolderPath);
@@ -58,8 +58,12 @@ namespace CalvoMex.UI.Windows
             RecievedSize = e.BytesReceived;
             TotalDownloadSize = e.TotalBytesToReceive;
             var timeSpan = DateTime.Now - _startTime;
-            var estimatedTime = TimeSpan.FromSeconds(timeSpan.TotalSeconds * e.TotalBytesToReceive / e.BytesReceived - timeSpan.TotalSeconds);
-            TimeRemaining = string.Format("Time Remaining: {0} Minutes, {1} Seconds", estimatedTime.Minutes, estimatedTime.Seconds);
+            // Nothing received yet, or no size sent by the server, gives no estimate.
+            if (e.BytesReceived > 0 && e.TotalBytesToReceive > 0)
+            {
+                var estimatedTime = TimeSpan.FromSeconds(timeSpan.TotalSeconds * e.TotalBytesToReceive / e.BytesReceived - timeSpan.TotalSeconds);
+                TimeRemaining = string.Format("Time Remaining: {0} Minutes, {1} Seconds", (int)estimatedTime.TotalMinutes, estimatedTime.Seconds);
+            }
             OnPropertyChanged("RecievedSize");
             OnPropertyChanged("TotalDownloadSize");
             OnPropertyChanged("TimeRemaining");
@@ -67,6 +71,7 @@ namespace CalvoMex.UI.Windows
 
         void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error == null)
             {
                 DXMessageBox.Show("Thank You For Downloading The Download Center, We Will Start That For You Now");

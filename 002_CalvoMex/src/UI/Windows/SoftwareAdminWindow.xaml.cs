@@ -456,7 +456,7 @@ namespace CalvoMex.UI.Windows
                     var update_proc = new ProcessStartInfo
                     {
                         FileName = downloadCenterLocation,
-                        Arguments = "/n " + name + " /p " + CallingAppPath
+                        Arguments = "/n " + name + " /p \"" + CallingAppPath + "\""
                     };
                     Process.Start(update_proc);
                 }
@@ -485,7 +485,7 @@ namespace CalvoMex.UI.Windows
                         var update_proc = new ProcessStartInfo
                         {
                             FileName = s,
-                            Arguments = "/n " + name + " /p " + CallingAppPath
+                            Arguments = "/n " + name + " /p \"" + CallingAppPath + "\""
                         };
 
                         Process.Start(update_proc);
@@ -534,6 +534,7 @@ namespace CalvoMex.UI.Windows
 
         void wc_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error == null)
             {
                 DXMessageBox.Show("Thank You For Downloading The Download Center, We Will Start That For You Now");
