@@ -42,6 +42,10 @@ namespace CalvoMex.BarcodeInput.Scanner
                throw new ArgumentException("Application handle is invalid");
             case ScannerStatus.OperationFailed:
                throw new Exception("Operation Failed");
+            default:
+               if (status != ScannerStatus.Success)
+                  throw new InvalidOperationException("Scanner status " + status);
+               break;
          }
       }
 

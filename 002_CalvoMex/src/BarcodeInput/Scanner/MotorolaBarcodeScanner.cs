@@ -48,6 +48,7 @@ namespace CalvoMex.BarcodeInput.Scanner
         public void Disconnect()
         {
             OnBarCodeReceived = null;
+            Manager.Scanners.WhenBarcodeScanned -= WhenBarcodeScanned;
         }
     }
 }

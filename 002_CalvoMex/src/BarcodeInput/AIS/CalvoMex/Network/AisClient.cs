@@ -45,11 +45,11 @@ namespace CalvoMex.BarcodeInput.AIS.CalvoMex.Network
                    ToLiteral($"Read from     AIS: {Encoding.UTF8.GetString(buffer, offset, bytesRead)}"));
 
                 offset += bytesRead;
-                var currentChar = Convert.ToChar(buffer[offset - 1]);
+                var end = Array.IndexOf(buffer, (byte)this.Port.NewLine[0], offset - bytesRead, bytesRead);
 
-                // if the last charcter is a newline, we're done reading the message
-                if (currentChar.ToString() == this.Port.NewLine)
-                    return Encoding.UTF8.GetString(buffer, 0, offset - this.Port.NewLine.Length);
+                // if a newline character arrived, we're done reading the message
+                if (end >= 0)
+                    return Encoding.UTF8.GetString(buffer, 0, end);
             }
         }
         
