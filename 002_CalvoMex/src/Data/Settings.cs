@@ -292,7 +292,7 @@ namespace CalvoMex.Data
                 if (type == typeof(double)) return setting.Value.Split(',').Select(double.Parse).ToList().Cast<T>().ToList();
                 if (type == typeof(int)) return setting.Value.Split(',').Select(int.Parse).ToList().Cast<T>().ToList();
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
             }
             return defaultVal;
