@@ -173,9 +173,6 @@ namespace Audit {
                 System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
 
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         /// <summary>
         /// Imaging.CreateBitmapSourceFromHBitmap copies the bitmap, so the GDI handle that
         /// GetHbitmap made is deleted right after.
@@ -183,7 +180,7 @@ namespace Audit {
         private static BitmapSource CreateBitmapSourceFromHBitmap(IntPtr bitmap, IntPtr palette, System.Windows.Int32Rect sourceRect, BitmapSizeOptions sizeOptions)
         {
             var source = Imaging.CreateBitmapSourceFromHBitmap(bitmap, palette, sourceRect, sizeOptions);
-            DeleteObject(bitmap);
+            Utility.DeleteObject(bitmap);
             return source;
         }
 

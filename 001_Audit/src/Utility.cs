@@ -25,7 +25,7 @@ namespace Audit
         private static readonly Random random = new Random((int) DateTime.Now.Ticks);
 
         [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
+        internal static extern bool DeleteObject(IntPtr hObject);
 
         //Random number generator
         public static double GetRandomNumber(double minimum, double maximum)
