@@ -18,12 +18,12 @@ namespace AutoUpdater
     public partial class MainWindow
     {
         private const string serverVersionFileName = "server_version.txt";
-        private const string baseDevDownloadloadUrl = "https://www.calvomex.example/SoftwareUpdates/Development";
-        private const string baseProdDownloadlloadUrl = "https://www.calvomex.example/SoftwareUpdates/Production";
+        private const string baseDevDownloadUrl = "https://www.calvomex.example/SoftwareUpdates/Development";
+        private const string baseProdDownloadUrl = "https://www.calvomex.example/SoftwareUpdates/Production";
         private string LocalVersionPath => Path.Combine(localPath, "version.txt");
         private string ServerVersionUrl => Path.Combine(downloadUrl, serverVersionFileName);
 
-        private readonly string downloadUrl = $"{(Settings.Default.Branch == "Dev" ? baseDevDownloadloadUrl : baseProdDownloadlloadUrl)}/{Settings.Default.SoftwareName}/";
+        private readonly string downloadUrl = $"{(Settings.Default.Branch == "Dev" ? baseDevDownloadUrl : baseProdDownloadUrl)}/{Settings.Default.SoftwareName}/";
 
         private readonly string localPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "CalvoMex", Settings.Default.SoftwareName);
 
@@ -60,10 +60,10 @@ namespace AutoUpdater
                 try
                 {
                     Application.Current.Dispatcher.Invoke(() => { updatingText.Text = $"Waiting for {Settings.Default.SoftwareName} to close..."; });
-                    Process[] proccess = Process.GetProcessesByName(Settings.Default.SoftwareName);
+                    Process[] processes = Process.GetProcessesByName(Settings.Default.SoftwareName);
 
-                    if (proccess.Length > 0)
-                        proccess[0].WaitForExit(10000);
+                    if (processes.Length > 0)
+                        processes[0].WaitForExit(10000);
 
                     Application.Current.Dispatcher.Invoke(() => { updatingText.Text = "Checking versions..."; });
 
