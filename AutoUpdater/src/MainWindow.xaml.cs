@@ -45,7 +45,7 @@ namespace AutoUpdater
             }
         }
 
-        private async void DXWindow_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             await Update();
         }
