@@ -118,14 +118,14 @@ namespace Audit.Data.ViewModels
         public static readonly object MeasurementLocker = new object();
         public static readonly object DownloadLocker = new object();
 
-        public CompleteMeasurementsViewModel(DbSet<CompleteMeasurement> newCompletements, DbSet<Measurement> newMeasurements, DbSet<CurveData> newCurveData)
+        public CompleteMeasurementsViewModel(DbSet<CompleteMeasurement> newCompleteMeasurements, DbSet<Measurement> newMeasurements, DbSet<CurveData> newCurveData)
         {
             Measurements = newMeasurements;
             // Load fills Measurements.Local, which the filter methods read without going back to
             // the database.
             Measurements.Load();
             this.curveData = newCurveData;
-            completeMeasurements = newCompletements;
+            completeMeasurements = newCompleteMeasurements;
 
             completeMeasurements.Load();
             currentCompleteMeasurement = null;
@@ -215,20 +215,20 @@ namespace Audit.Data.ViewModels
         /// </summary>
         public void AddMeasurementIfViewed(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            var cm = new List<CompleteMeasurement>();
-            foreach (CompleteMeasurement i in e.NewItems)
+            var viewed = new List<CompleteMeasurement>();
+            foreach (CompleteMeasurement completeMeasurement in e.NewItems)
             {
-                var l = i.GetLocation();
-                if (l != null && l.IsViewed)
+                var location = completeMeasurement.GetLocation();
+                if (location != null && location.IsViewed)
                 {
-                    cm.Add(i);
+                    viewed.Add(completeMeasurement);
                 }
             }
             
             // Invoke runs the append on the UI thread and blocks the caller until it finishes.
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                FilteredMeasurements.AddRange(cm);
+                FilteredMeasurements.AddRange(viewed);
             });
         }
 
@@ -244,20 +244,20 @@ namespace Audit.Data.ViewModels
                 {
                     // Where is lazy, so this filter runs when AddRange enumerates it inside the
                     // dispatcher call, on the UI thread.
-                    var addedDeasurements = measurements.Where(m => m.Type == MeasurementType.EZ && m.Location?.IsActive == true);
+                    var addedMeasurements = measurements.Where(m => m.Type == MeasurementType.EZ && m.Location?.IsActive == true);
                     // Send is the highest dispatcher priority, so this append runs ahead of other
                     // queued UI work while the caller waits.
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        CurrentEZSpeedGraphData.AddRange(addedDeasurements);
+                        CurrentEZSpeedGraphData.AddRange(addedMeasurements);
                     }, System.Windows.Threading.DispatcherPriority.Send);
                 }
                 else
                 {
-                    var addedDeasurements = measurements.Where(m => m.Type == MeasurementType.EZ); 
+                    var addedMeasurements = measurements.Where(m => m.Type == MeasurementType.EZ); 
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        CurrentEZSpeedGraphData.AddRange(addedDeasurements);
+                        CurrentEZSpeedGraphData.AddRange(addedMeasurements);
                     }, System.Windows.Threading.DispatcherPriority.Send);
                 }
             }
@@ -514,8 +514,7 @@ namespace Audit.Data.ViewModels
                 // EnergyBackRest plus two other devices gives 3 + 1 + 1 = 5.
                 if (!currentCompleteMeasurement.Measurements.Any(m => m.Device.Mode == CalvoMex.EZAnything.Data.DeviceMode.Reference))
                 {
-                    var allMeasurements = latestConnectedDevices.Count();
-                    totalMeasurementsToBeRecieved = allMeasurements;
+                    totalMeasurementsToBeRecieved = latestConnectedDevices.Count();
                 }
                 else
                 {
@@ -593,7 +592,7 @@ namespace Audit.Data.ViewModels
         {
             // With a window of zero or less, the value list stays empty and Average throws
             // InvalidOperationException.
-            var toolTipWindowSize    = App.SessionSettings.MovingAverageForceSpeed;
+            var averageWindowSize    = App.SessionSettings.MovingAverageForceSpeed;
             CurrentForceAverageGraphData.Clear();
             CurrentSpeedAverageGraphData.Clear();
             // Sorting by Time makes index neighbours into time neighbours, which the window
@@ -604,7 +603,7 @@ namespace Audit.Data.ViewModels
             for (var i = 0; i < force.Count(); i++)
             {
                 List<double> toAvgForce = new List<double>();
-                for (int k = 0; k < toolTipWindowSize; k++)
+                for (int k = 0; k < averageWindowSize; k++)
                 {
                     // Near the ends the window is cut short, so edge averages use fewer points.
                     if (i + k < force.Count())
@@ -617,7 +616,7 @@ namespace Audit.Data.ViewModels
                     }
                 }
 
-                for (int k = 0; k < toolTipWindowSize; k++)
+                for (int k = 0; k < averageWindowSize; k++)
                 {
                     if (i - k >= 0)
                     {
@@ -638,7 +637,7 @@ namespace Audit.Data.ViewModels
             for (var i = 0; i < speed.Count(); i++)
             {
                 List<double> toAvgSpeed = new List<double>();
-                for (int k = 0; k < toolTipWindowSize; k++)
+                for (int k = 0; k < averageWindowSize; k++)
                 {
                     if (i + k < speed.Count())
                     {
@@ -650,7 +649,7 @@ namespace Audit.Data.ViewModels
                     }
                 }
 
-                for (int k = 0; k < toolTipWindowSize; k++)
+                for (int k = 0; k < averageWindowSize; k++)
                 {
                     if (i - k >= 0)
                     {
