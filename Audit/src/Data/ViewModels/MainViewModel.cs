@@ -290,13 +290,13 @@ namespace Audit.Data.ViewModels
                         // active session, so punch-mode pressure devices without a session are
                         // skipped.
                         foreach (
-                            var l in
+                            var device in
                                 devices.Where(
                                     d =>
                                         d.Type == DeviceType.EZForceTrack ||
                                         (d.Type == DeviceType.EZPressureTrack && d.SessionActive)))
                         {
-                            Connect.Select(l).DownloadManualData();
+                            Connect.Select(device).DownloadManualData();
                             // Waits one second, then checks every two seconds. Unlike the
                             // automatic path, this loop does not look at device status, so it ends
                             // only on data or a stop.
@@ -748,17 +748,17 @@ namespace Audit.Data.ViewModels
                     CompleteMeasurementsViewModel.CurrentEnergyGraphData.RemoveRange(deletedEnergys);
                     // Iterates a copy made by ToList so that removing items does not break the
                     // enumeration. Every displayed measurement is removed from the view.
-                    foreach (CompleteMeasurement failedLink in CompleteMeasurementsViewModel.FilteredMeasurements.ToList())
+                    foreach (CompleteMeasurement measurement in CompleteMeasurementsViewModel.FilteredMeasurements.ToList())
                     {
-                        if (CompleteMeasurementsViewModel.FilteredMeasurements.Contains(failedLink))
-                            CompleteMeasurementsViewModel.FilteredMeasurements.Remove(failedLink);
+                        if (CompleteMeasurementsViewModel.FilteredMeasurements.Contains(measurement))
+                            CompleteMeasurementsViewModel.FilteredMeasurements.Remove(measurement);
                     }
                     DataContext.Locations.Remove(location);
                 }));
                 // After the location is removed, complete measurements left with no measurements
                 // and measurements whose Location is null are cleaned up. Both queries are
                 // deferred and are enumerated in the next dispatcher call.
-                var nullCm =
+                var emptyCompleteMeasurements =
                     CompleteMeasurementsViewModel.CompleteMeasurements.Where(
                         i => i.Measurements.Count == 0);
                 var nullMeasurements =
@@ -767,7 +767,7 @@ namespace Audit.Data.ViewModels
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     CompleteMeasurementsViewModel.Measurements.RemoveRange(nullMeasurements);
-                    DataContext.CompleteMeasurements.RemoveRange(nullCm);
+                    DataContext.CompleteMeasurements.RemoveRange(emptyCompleteMeasurements);
                 }));
 
                 SaveDatabase();
