@@ -105,15 +105,15 @@ namespace Audit.Data.ViewModels
             // constructor, and removed ones are unhooked.
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                foreach (var i in e.NewItems.Cast<Location>())
+                foreach (var location in e.NewItems.Cast<Location>())
                 {
-                    i.PropertyChanged += location_PropertyChanged;
+                    location.PropertyChanged += location_PropertyChanged;
                 }
             }
             if (e.Action != NotifyCollectionChangedAction.Remove) return;
-            foreach (var d in e.OldItems.Cast<Location>())
+            foreach (var location in e.OldItems.Cast<Location>())
             {
-                d.PropertyChanged -= location_PropertyChanged;
+                location.PropertyChanged -= location_PropertyChanged;
             }
         }
 
@@ -141,17 +141,17 @@ namespace Audit.Data.ViewModels
 
         public void ViewAllLocations()
         {
-            foreach (var d in Locations)
+            foreach (var location in Locations)
             {
-                d.IsViewed = true;
+                location.IsViewed = true;
             }
         }
 
         public void ViewNoLocations(bool silent)
         {
-            foreach (var d in Locations)
+            foreach (var location in Locations)
             {
-                d.IsViewed = false;
+                location.IsViewed = false;
             }
         }
 
@@ -183,14 +183,14 @@ namespace Audit.Data.ViewModels
                 if (name == "")
                 {
                     var i = 1;
-                    foreach (var d in vehicles.Local)
-                        if (d.Name.Contains("NewVehicle"))
+                    foreach (var vehicle in vehicles.Local)
+                        if (vehicle.Name.Contains("NewVehicle"))
                         {
                             try
                             {
-                                if (Convert.ToInt32(d.Name.Substring(10, 3)) + 1 > i)
+                                if (Convert.ToInt32(vehicle.Name.Substring(10, 3)) + 1 > i)
                                 {
-                                    i = Convert.ToInt32(d.Name.Substring(10, 3)) + 1;
+                                    i = Convert.ToInt32(vehicle.Name.Substring(10, 3)) + 1;
                                 }
                             }
                             catch (Exception)
