@@ -32,7 +32,7 @@ namespace Audit.Tests
 
             Assert.Equal(new[] { leftFront }, pls.LeftFrontMeasurements);
             Assert.Equal(new[] { rightRear }, pls.RightRearMeasurements);
-            Assert.Equal(new[] { leftRear }, pls.LeftRearFMeasurements);
+            Assert.Equal(new[] { leftRear }, pls.LeftRearMeasurements);
             Assert.Empty(pls.RightFrontMeasurements);
         }
 

@@ -18,7 +18,7 @@ namespace Audit.Data.ViewModels
     {
         public ObservableCollection<Measurement> LeftFrontMeasurements { get; private set; }
         public ObservableCollection<Measurement> RightFrontMeasurements { get; private set; }
-        public ObservableCollection<Measurement> LeftRearFMeasurements { get; private set; }
+        public ObservableCollection<Measurement> LeftRearMeasurements { get; private set; }
         public  ObservableCollection<Measurement> RightRearMeasurements { get; private set; }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Audit.Data.ViewModels
         {
             LeftFrontMeasurements = new ObservableCollection<Measurement>();
             RightFrontMeasurements = new ObservableCollection<Measurement>();
-            LeftRearFMeasurements = new ObservableCollection<Measurement>();
+            LeftRearMeasurements = new ObservableCollection<Measurement>();
             RightRearMeasurements = new ObservableCollection<Measurement>();
         }
 
@@ -47,7 +47,7 @@ namespace Audit.Data.ViewModels
                                 LeftFrontMeasurements.Add(measurement);
                                 break;
                             case DoorReturnLocation.LeftRear:
-                                LeftRearFMeasurements.Add(measurement);
+                                LeftRearMeasurements.Add(measurement);
                                 break;
                             case DoorReturnLocation.RightFront:
                                 RightFrontMeasurements.Add(measurement);
