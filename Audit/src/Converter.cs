@@ -24,9 +24,9 @@ namespace Audit
         /// Converts to an explicit target unit; e.g. 2500 with MillimeterPerSecond gives 2.5, and
         /// 1000 with FeetPerSecond gives 3.28084.
         /// </summary>
-        public static double ConvertSpeedUnits(double value, UnitsOfMeasurement d)
+        public static double ConvertSpeedUnits(double value, UnitsOfMeasurement unit)
         {
-            switch (d)
+            switch (unit)
             {
                 case UnitsOfMeasurement.MillimeterPerSecond:
                     return value / 1000;
@@ -35,7 +35,7 @@ namespace Audit
                 case UnitsOfMeasurement.DegreesPerSecond:
                     // Scales by 180/OurPI and divides by EzEnergyRaBase*1000; with EzEnergyRaBase
                     // 1, an input of 3141.6 gives 180.
-                    return (180 * value) / ((Double)App.SessionSettings.EzEnergyRaBase * 1000 * OurPI);
+                    return (180 * value) / (App.SessionSettings.EzEnergyRaBase * 1000 * OurPI);
                 default:
                     return value;
             }
@@ -49,7 +49,7 @@ namespace Audit
         /// </summary>
         public static double ConvertSpeedUnits(double valueAsMms, DeviceType typeOfDevice = DeviceType.EzStandard)
         {
-            UnitsOfMeasurement d=App.SessionSettings.SpeedUnits;
+            UnitsOfMeasurement unit=App.SessionSettings.SpeedUnits;
             switch (typeOfDevice)
             {
                 case DeviceType.EzStandard:
@@ -58,19 +58,19 @@ namespace Audit
                 case DeviceType.CdgTestDevice:
                     break;
                 case DeviceType.EzEnergy:
-                    d = App.SessionSettings.EnergyUnits;
+                    unit = App.SessionSettings.EnergyUnits;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("typeOfDevice", typeOfDevice, null);
             }
-            switch (d)
+            switch (unit)
             {
                 case UnitsOfMeasurement.MillimeterPerSecond:
                     return valueAsMms * .001;
                 case UnitsOfMeasurement.FeetPerSecond:
                     return valueAsMms * 0.0032808399;
                 case UnitsOfMeasurement.DegreesPerSecond:
-                    return (180 * valueAsMms) / ((Double)App.SessionSettings.EzEnergyRaBase * 1000 * OurPI);
+                    return (180 * valueAsMms) / (App.SessionSettings.EzEnergyRaBase * 1000 * OurPI);
                 default:
                     return valueAsMms;
             }
@@ -99,9 +99,9 @@ namespace Audit
         /// Example: 100 with PoundForce gives about 22.48, and 100 with KilogramForce gives about
         /// 10.2.
         /// </summary>
-        public static double ConvertForceUnits(double valueAsMNewtons, UnitsOfMeasurement d)
+        public static double ConvertForceUnits(double valueAsMNewtons, UnitsOfMeasurement unit)
         {
-            switch (d)
+            switch (unit)
             {
                 case UnitsOfMeasurement.PoundForce:
                     return valueAsMNewtons * 0.2248089438709618;
