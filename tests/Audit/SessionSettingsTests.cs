@@ -21,7 +21,7 @@ namespace Audit.Tests
 
             Assert.Equal(3000, settings.EnergyRecordingTime);
             Assert.Equal(4000, settings.NumberOfPressureSamples);
-            Assert.Equal((UnitsOfMeasurement)4, settings.PressureUnits);
+            Assert.Equal(UnitsOfMeasurement.Millibar, settings.PressureUnits);
             Assert.Equal(AuditFeature.AUDIT, settings.SoftwareType);
             Assert.True(settings.ShowEzspeedToleranceLines);
             Assert.Equal("#FF4F81BD", settings.PressureSeries1Color);

@@ -266,7 +266,7 @@ namespace Audit.Data
             {
                 try
                 {
-                    return settings.GetSetting<double>("ezenergyUpperWarningTolerance", Convert.ToDouble(4.8));
+                    return settings.GetSetting<double>("ezenergyUpperWarningTolerance", 4.8);
                 }
                 catch
                 { return Convert.ToDouble(Convert.ToString(settings.GetSetting<double>(String.Format(nfi, "{0:0},-", "ezenergyUpperWarningTolerance"), 4.8))); }
@@ -280,7 +280,7 @@ namespace Audit.Data
             {
                 // Unlike the other tolerance getters, this read has no try/catch, so an exception
                 // from GetSetting reaches the caller directly.
-                return settings.GetSetting<double>("ezenergyLowerWarningTolerance", Convert.ToDouble(4.2));                 
+                return settings.GetSetting<double>("ezenergyLowerWarningTolerance", 4.2);                 
 
             }
             set { settings.SetSetting<double>("ezenergyLowerWarningTolerance", value); }
@@ -373,19 +373,19 @@ namespace Audit.Data
 
         public UnitsOfMeasurement PressureUnits
         {
-            get { return (UnitsOfMeasurement)settings.GetSetting<int>("pressureUnits", 4); }
+            get { return (UnitsOfMeasurement)settings.GetSetting<int>("pressureUnits", (int)UnitsOfMeasurement.Millibar); }
             set { settings.SetSetting<int>("pressureUnits", (int)value); }
         }
 
         public UnitsOfMeasurement EnergyForceUnits
         {
-            get { return (UnitsOfMeasurement)settings.GetSetting<int>("forceUnits", 9); }
+            get { return (UnitsOfMeasurement)settings.GetSetting<int>("forceUnits", (int)UnitsOfMeasurement.Newtons); }
             set { settings.SetSetting<int>("forceUnits", (int)value); }
         }
 
         public UnitsOfMeasurement EnergyUnits
         {
-            get { return (UnitsOfMeasurement)settings.GetSetting<int>("energyUnits", 8); }
+            get { return (UnitsOfMeasurement)settings.GetSetting<int>("energyUnits", (int)UnitsOfMeasurement.Joules); }
             set { settings.SetSetting<int>("energyUnits", (int)value); }
         }
 
