@@ -64,11 +64,11 @@ namespace Audit
             InitializeComponent();
         }
 
-        public CountDownWindow(Data.ViewModels.MainViewModel OGViewModel, MainWindow OGmainWindow)
+        public CountDownWindow(Data.ViewModels.MainViewModel viewModel, MainWindow window)
         {
             InitializeComponent();
-            mainViewModel = OGViewModel;
-            mainWindow = OGmainWindow;
+            mainViewModel = viewModel;
+            mainWindow = window;
             // Takes the first device that is active and of type EzAudit or EzEnergy; the countdown
             // lengths below cover only these two types.
             device=mainViewModel.Connect.Devices.FirstOrDefault(m => (m.Type == DeviceType.EzAudit || m.Type == DeviceType.EzEnergy) && m.Status == InitializationStatus.Active);
