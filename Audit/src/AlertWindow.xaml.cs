@@ -123,10 +123,10 @@ namespace Audit
                       {
 
 
-                          var a = new AlertWindow(title, message);
+                          var alert = new AlertWindow(title, message);
 
 
-                          a.Show();
+                          alert.Show();
                           Application.Current.MainWindow.Focus();
                       }));
         }

@@ -156,7 +156,7 @@ namespace Audit
             // Only the primary screen is captured, at its full pixel size, into a 32-bit ARGB
             // bitmap copied from that screen's origin.
             Bitmap printscreen = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height, PixelFormat.Format32bppArgb);
-            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(printscreen as Image);
+            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(printscreen);
             graphics.CopyFromScreen(Screen.PrimaryScreen.Bounds.X, Screen.PrimaryScreen.Bounds.Y, 0, 0, Screen.PrimaryScreen.Bounds.Size, CopyPixelOperation.SourceCopy);
             graphics.Dispose();
             string screenshotDest = Path.Combine(Settings.AppFullPath, @"Logging\TempException\" + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + " Screenshot.png");
