@@ -22,12 +22,12 @@ namespace Audit
             this.NewVehicleLocation.SelectedIndex = 0;
         }
 
-        private void NewLocation(object sender, RoutedEventArgs e)
+        private void FinishCreateVehicle_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
         }
 
-        private void CancelNewLocation(object sender, RoutedEventArgs e)
+        private void CancelCreateVehicle_Click(object sender, RoutedEventArgs e)
         {
             this.NewVehicleLocation.Items.Clear();
             this.Close();
