@@ -956,8 +956,7 @@ namespace Audit.Data.ViewModels
                             // and the time column follows; for example, two devices fill A to D
                             // and time goes in E. The table fits at most 12 devices, which puts
                             // time in Y.
-                            var alphabetStr = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-                            var alphabet = alphabetStr.ToCharArray();
+                            var alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray();
 
                             var currentLetter = 0;
                             // Row 1 holds the bold headers. Data starts in row 2, so curve point i
