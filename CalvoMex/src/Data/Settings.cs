@@ -120,12 +120,12 @@ namespace CalvoMex.Data
         {
             get
             {
-                var actually1IsFine=         Path.Combine(
+                var fullPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
                     baseFolder);
-                Directory.CreateDirectory(actually1IsFine);
+                Directory.CreateDirectory(fullPath);
 
-                return actually1IsFine;
+                return fullPath;
             }
         }
 
