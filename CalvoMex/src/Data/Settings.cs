@@ -311,9 +311,9 @@ namespace CalvoMex.Data
             if (value == null)
                 throw new ArgumentNullException("value can't be null");
             if (_savedSettings.Any(k => k.Name == settingName))
-                _savedSettings.Single(k => k.Name == settingName).Value = (string) (object)value.ToString();
+                _savedSettings.Single(k => k.Name == settingName).Value = value.ToString();
             else
-                _savedSettings.Add(new Setting(settingName,(string)(object) value.ToString()));
+                _savedSettings.Add(new Setting(settingName,value.ToString()));
             SaveSettings();
         }
 
@@ -348,11 +348,11 @@ namespace CalvoMex.Data
                 }
                 else
                 {
-                    _savedSettings.Single(k => k.Name == settingName).Value = (string)(object)string.Join(",", value);
+                    _savedSettings.Single(k => k.Name == settingName).Value = string.Join(",", value);
                 }
             }
             else
-                _savedSettings.Add(new Setting(settingName, (string)(object)string.Join(",", value)));
+                _savedSettings.Add(new Setting(settingName, string.Join(",", value)));
             
             SaveSettings();
         }
