@@ -47,10 +47,10 @@ namespace CalvoMex.BarcodeInput.Scanner
             short[] scannerTypes = new short[1] { type };//set scanner type
             short numberOfScannerTypes = 1; // size of array
 
-            int opCode = 0;//status code return
+            int status = 0;//status code return
 
-            _cCoreScannerClass.Open(0, scannerTypes, numberOfScannerTypes, out opCode);
-            CoreScannerStatus coreScannerStatus = (CoreScannerStatus)opCode;
+            _cCoreScannerClass.Open(0, scannerTypes, numberOfScannerTypes, out status);
+            CoreScannerStatus coreScannerStatus = (CoreScannerStatus)status;
 
             switch (coreScannerStatus)
             {
@@ -75,11 +75,11 @@ namespace CalvoMex.BarcodeInput.Scanner
         {
 
             List<BarcodeScanner> ret = new List<BarcodeScanner>();
-            int opCode;
+            int status;
             short numberOfScanners;
             int[] connectedScannerIDList = new int[255];
             string scannerDetailsXml;
-            _cCoreScannerClass.GetScanners(out numberOfScanners, connectedScannerIDList, out scannerDetailsXml, out opCode);
+            _cCoreScannerClass.GetScanners(out numberOfScanners, connectedScannerIDList, out scannerDetailsXml, out status);
 
             XDocument xDoc = XDocument.Parse(scannerDetailsXml);
             xDoc.Descendants("scanner").ForEach(scanner =>
