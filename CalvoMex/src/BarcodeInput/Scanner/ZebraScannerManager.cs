@@ -49,7 +49,7 @@ namespace CalvoMex.BarcodeInput.Scanner
 
             int status = 0;//status code return
 
-            _cCoreScannerClass.Open(0, scannerTypes, numberOfScannerTypes, out status);
+            _cCoreScannerClass.Open(Application.Handle.ToValue(), scannerTypes, numberOfScannerTypes, out status);
             CoreScannerStatus coreScannerStatus = (CoreScannerStatus)status;
 
             switch (coreScannerStatus)
