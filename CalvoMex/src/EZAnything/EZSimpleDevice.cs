@@ -133,9 +133,6 @@ namespace CalvoMex.EZAnything
         }
 
         /// <summary>
-        /// Door the gauge was last told it measures.
-        /// </summary>
-        /// <summary>
         /// Units set for the gauge: the ones waiting for ConfigureDevice, else the ones it holds.
         /// </summary>
         public UnitsOfMeasurement UnitsOfMeasurement
@@ -143,6 +140,9 @@ namespace CalvoMex.EZAnything
             get { return PendingUnits ?? Units; }
         }
 
+        /// <summary>
+        /// Door the gauge was last told it measures.
+        /// </summary>
         public DoorLocation Door { get; internal set; } = DoorLocation.None;
 
         /// <summary>

@@ -11,9 +11,6 @@ using CalvoMex.MVVM;
 namespace CalvoMex.EZAnything.Data.Models
 {
     /// <summary>
-    /// Base of the entities whose changes the view models listen to.
-    /// </summary>
-    /// <summary>
     /// A gauge as it is stored: serial number and kind, with what it announced about itself.
     /// </summary>
     public class EZDevice
