@@ -479,12 +479,12 @@ namespace CalvoMex.UI.Windows
 
                 if (ofDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    string s = ofDialog.FileName;
-                    if (s.Substring(s.LastIndexOf('\\') + 1, s.Length - s.LastIndexOf('\\') - 1).Equals("DownloadCenter.exe", StringComparison.OrdinalIgnoreCase))
+                    string fileName = ofDialog.FileName;
+                    if (fileName.Substring(fileName.LastIndexOf('\\') + 1, fileName.Length - fileName.LastIndexOf('\\') - 1).Equals("DownloadCenter.exe", StringComparison.OrdinalIgnoreCase))
                     {
                         var update_proc = new ProcessStartInfo
                         {
-                            FileName = s,
+                            FileName = fileName,
                             Arguments = "/n " + name + " /p \"" + CallingAppPath + "\""
                         };
 
