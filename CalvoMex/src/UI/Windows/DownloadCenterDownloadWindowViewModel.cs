@@ -36,7 +36,7 @@ namespace CalvoMex.UI.Windows
 
              string downloadFolderPath = @"C:\Users\Public\Documents\CalvoMex\DownloadCenter";
              System.IO.Directory.CreateDirectory(downloadFolderPath);
-             string path = @downloadFolderPath + @"\DownloadCenter-1.0.0.0.exe";
+             string path = downloadFolderPath + @"\DownloadCenter-1.0.0.0.exe";
 
              try
              {
