@@ -168,8 +168,7 @@ namespace CalvoMex.Data
         {
             get
             {
-                var fullPath = Path.Combine(AppFullPath, loggingFolder);
-                return fullPath;
+                return Path.Combine(AppFullPath, loggingFolder);
             }
         }
 
