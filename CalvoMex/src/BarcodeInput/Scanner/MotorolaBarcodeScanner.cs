@@ -31,8 +31,7 @@ namespace CalvoMex.BarcodeInput.Scanner
             this._scannerId = scannerInfo.ScannerId;
             this.SerialNumber = scannerInfo.SerialNumber;
 
-            ICoreScanner coreScanner = Manager.Scanners;
-            coreScanner.WhenBarcodeScanned += WhenBarcodeScanned;
+            Manager.Scanners.WhenBarcodeScanned += WhenBarcodeScanned;
         }
 
         public static List<MotorolaBarcodeScanner> Scanners => Manager.Scanners.GetScanners().Where(s => s != null).Select(scannerInfo => new MotorolaBarcodeScanner(scannerInfo)).ToList();
