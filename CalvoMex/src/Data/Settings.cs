@@ -120,12 +120,12 @@ namespace CalvoMex.Data
         {
             get
             {
-                var actually1IsFine=         Path.Combine(
+                var fullPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
                     baseFolder);
-                Directory.CreateDirectory(actually1IsFine);
+                Directory.CreateDirectory(fullPath);
 
-                return actually1IsFine;
+                return fullPath;
             }
         }
 
@@ -168,8 +168,7 @@ namespace CalvoMex.Data
         {
             get
             {
-                var fullPath = Path.Combine(AppFullPath, loggingFolder);
-                return fullPath;
+                return Path.Combine(AppFullPath, loggingFolder);
             }
         }
 
@@ -311,9 +310,9 @@ namespace CalvoMex.Data
             if (value == null)
                 throw new ArgumentNullException("value can't be null");
             if (_savedSettings.Any(k => k.Name == settingName))
-                _savedSettings.Single(k => k.Name == settingName).Value = (string) (object)value.ToString();
+                _savedSettings.Single(k => k.Name == settingName).Value = value.ToString();
             else
-                _savedSettings.Add(new Setting(settingName,(string)(object) value.ToString()));
+                _savedSettings.Add(new Setting(settingName,value.ToString()));
             SaveSettings();
         }
 
@@ -348,11 +347,11 @@ namespace CalvoMex.Data
                 }
                 else
                 {
-                    _savedSettings.Single(k => k.Name == settingName).Value = (string)(object)string.Join(",", value);
+                    _savedSettings.Single(k => k.Name == settingName).Value = string.Join(",", value);
                 }
             }
             else
-                _savedSettings.Add(new Setting(settingName, (string)(object)string.Join(",", value)));
+                _savedSettings.Add(new Setting(settingName, string.Join(",", value)));
             
             SaveSettings();
         }
