@@ -376,7 +376,7 @@ namespace Audit
                 ezenergyModeCombobox.SelectedIndex = 4;
 
 
-            // The cases below are the units the combo handlers (MainWindow.7) save for each position.
+            // The cases below are the units the combo handlers (MainWindow.DeviceSettings) save for each position.
             switch (App.SessionSettings.PressureUnits)
             {
                 case UnitsOfMeasurement.Minibar:
