@@ -5,7 +5,7 @@
  * data each disable part of the window and show a splash or progress overlay while they await
  * device and view-model work, then restore it. Closing the window saves grid and dock layouts and
  * settings, disconnects every connected device, closes alerts and saves the database. Shared state
- * includes mainViewModel, listLicTypes, the view-mode string c and the autoupdate flag.
+ * includes mainViewModel, listLicTypes, the view-mode string viewMode and the autoupdate flag.
  */
 using System;
 using System.ComponentModel;
@@ -460,17 +460,17 @@ namespace Audit
                 ActiveDoorVehicle.Text = mainViewModel.LocationViewModel.Locations.Where(m => m.IsActive).FirstOrDefault().Vehicle.Name.ToString();
                 ActiveDoorLocation.Text = mainViewModel.LocationViewModel.Locations.Where(m => m.IsActive).FirstOrDefault().Name.ToString();
                 ActiveDoorImage.Source = FindRightImage(ActiveDoorLocation.Text);
-                // c selects which view handler is replayed for the new location: "none", "all" or
+                // viewMode selects which view handler is replayed for the new location: "none", "all" or
                 // "active". Any other value leaves the graph view as it is.
-                if (c == "none")
+                if (viewMode == "none")
                 {
                     viewNoneButton_Click(sender, e);
                 }
-                else if (c == "all")
+                else if (viewMode == "all")
                 {
                     viewAllButton_Click(sender, e);
                 }
-                else if (c == "active")
+                else if (viewMode == "active")
                 {
                     viewActiveButton_Click(sender, e);
                 }

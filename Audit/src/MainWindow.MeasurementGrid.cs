@@ -453,7 +453,7 @@ namespace Audit
             viewAllButton.IsEnabled = true;
             viewNoneButton.IsEnabled = true;
             locationsGrid.ShowLoadingPanel = false;
-            c = "none";
+            viewMode = "none";
         }
 
         /// <summary>
@@ -475,7 +475,7 @@ namespace Audit
             viewAllButton.IsEnabled = true;
             viewNoneButton.IsEnabled = true;
             locationsGrid.ShowLoadingPanel = false;
-            c = "active";
+            viewMode = "active";
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ namespace Audit
                 viewAllButton.IsEnabled = true;
                 viewNoneButton.IsEnabled = true;
                 locationsGrid.ShowLoadingPanel = false;
-                c = "all";
+                viewMode = "all";
 
             
         }

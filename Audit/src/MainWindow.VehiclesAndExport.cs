@@ -96,19 +96,19 @@ namespace Audit {
 
 
 
-                        // Branches on the string in c and replays the handler of the matching view
+                        // Branches on the string in viewMode and replays the handler of the matching view
                         // button for "none", "all" or "active". Any other value leaves the grid's
                         // view as it is.
-                        if (c == "none")
+                        if (viewMode == "none")
                         {
                             viewNoneButton_Click(sender, e);
                             
                         }
-                        else if (c == "all")
+                        else if (viewMode == "all")
                         {
                             viewAllButton_Click(sender, e);
                         }
-                        else if (c == "active")
+                        else if (viewMode == "active")
                         {   viewActiveButton_Click(sender,e);
                         }
 
@@ -330,7 +330,7 @@ namespace Audit {
                     }
 
                     // Refreshes the header from the first active location and replays the view
-                    // chosen by c, as vehicle creation does.
+                    // chosen by viewMode, as vehicle creation does.
                     if (listLicTypes.Contains(AuditFeature.DualDoor))
                     {
                         ActiveDoorVehicle.Text = (mainViewModel.LocationViewModel.Locations.Where(m => m.IsActive == true)).FirstOrDefault().Vehicle.Name.ToString();
@@ -338,16 +338,16 @@ namespace Audit {
                         ActiveDoorImage.Source = FindRightImage(ActiveDoorLocation.Text);
 
 
-                        if (c == "none")
+                        if (viewMode == "none")
                         {
                             viewNoneButton_Click(sender, e);
 
                         }
-                        else if (c == "all")
+                        else if (viewMode == "all")
                         {
                             viewAllButton_Click(sender, e);
                         }
-                        else if (c == "active")
+                        else if (viewMode == "active")
                         {
                             viewActiveButton_Click(sender, e);
                         }

@@ -184,7 +184,7 @@ namespace Audit
         #endregion
         #region Methods
 
-        String c = "";
+        String viewMode = "";
         private readonly List<AuditFeature> listLicTypes = new List<AuditFeature>();
         /// <summary>
         /// Handle an audit tool being ready
