@@ -120,50 +120,50 @@ namespace Audit {
         /// fresh WPF BitmapSource from the resource bitmap's GDI handle, which is then deleted, so
         /// results are not cached between calls.
         /// </summary>
-        private System.Windows.Media.ImageSource FindRightImage(String q)
+        private System.Windows.Media.ImageSource FindRightImage(String locationName)
         {
-            if (q == "Left Front Door")
+            if (locationName == "Left Front Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Left Rear Door")
+            if (locationName == "Left Rear Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Right Front Door")
+            if (locationName == "Right Front Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Right Rear Door")
+            if (locationName == "Right Rear Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Trunk")
+            if (locationName == "Trunk")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.Trunk.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Left Front Window")
+            if (locationName == "Left Front Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Left Rear Window")
+            if (locationName == "Left Rear Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Right Front Window")
+            if (locationName == "Right Front Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Right Rear Window")
+            if (locationName == "Right Rear Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Default Door")
+            if (locationName == "Default Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.carbutton.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
@@ -321,16 +321,16 @@ namespace Audit {
 
         /// <summary>
         /// Called by the energy LostFocus handlers after their device loops to give keyboard focus
-        /// back to the element recorded in the settings tab. Temp holds the last element refocused
-        /// here, so the same element is not refocused on consecutive calls, and a null recording is
-        /// ignored.
+        /// back to the element recorded in the settings tab. lastRefocusedElement holds the last
+        /// element refocused here, so the same element is not refocused on consecutive calls, and a
+        /// null recording is ignored.
         /// </summary>
         private void SetFocusedElement()
         {
             var keyboardFocus = FocusManager.GetFocusedElement(devicesSettingsTab);
-            if (Temp != keyboardFocus && keyboardFocus != null)
+            if (lastRefocusedElement != keyboardFocus && keyboardFocus != null)
             {
-                Temp = keyboardFocus;
+                lastRefocusedElement = keyboardFocus;
                 keyboardFocus.Focus();
             }
         }

@@ -640,7 +640,7 @@ namespace Audit
         /// </summary>
         async void SetUiPrivileges()
         {
-            lmnop++;
+            setUiPrivilegesCalls++;
             EnableSplashScreen(true);
 
             // Delay for loading splash screen

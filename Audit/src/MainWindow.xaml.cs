@@ -105,7 +105,7 @@ namespace Audit
 
         bool autoupdate = true;
 
-        private IInputElement Temp;
+        private IInputElement lastRefocusedElement;
 
         #endregion
         #region Constructor
@@ -304,7 +304,7 @@ namespace Audit
         private double yAxisRangeMax, yAxisRangeMin;
 
         #region MessageTies to Listeners
-        int lmnop = 0;
+        int setUiPrivilegesCalls = 0;
 
         #endregion
         #endregion
