@@ -95,53 +95,53 @@ namespace Audit
                             // tolerance, the amount by which the gap exceeds the tolerance.
                             currentGapTitle = "Current Gap: " + string.Format("{0:n2} {1}", currentGap, unit + " (" + string.Format("{0:n2} {1} ", currentGap - App.SessionSettings.ActualEzSpeedGapTolerance, unit) + " out of tolerance)");
                         }
-                        ezEnergylowestClosedLine.Value = lowestClosedValue;
-                        ezEnergylowestClosedLine.Title.Content = "Lowest Closed: " + string.Format("{0:n2} {1}", lowestClosedValue, unit);
-                        ezEnergyHighestNotClosedLine.Value = highestNotClosedValue;
-                        ezEnergyHighestNotClosedLine.Title.Content = "Highest Not Closed: " + string.Format("{0:n2} {1}", highestNotClosedValue, unit);
+                        speedLowestClosedLine.Value = lowestClosedValue;
+                        speedLowestClosedLine.Title.Content = "Lowest Closed: " + string.Format("{0:n2} {1}", lowestClosedValue, unit);
+                        speedHighestNotClosedLine.Value = highestNotClosedValue;
+                        speedHighestNotClosedLine.Title.Content = "Highest Not Closed: " + string.Format("{0:n2} {1}", highestNotClosedValue, unit);
                         // The strip spans from the highest not-closed value up to the lowest
                         // closed value, shading exactly the measured gap.
-                        ezEnergyGapToleranceStrip.MinLimit = highestNotClosedValue;
-                        ezEnergyGapToleranceStrip.MaxLimit = lowestClosedValue;
+                        speedGapToleranceStrip.MinLimit = highestNotClosedValue;
+                        speedGapToleranceStrip.MaxLimit = lowestClosedValue;
                         // The current-gap line sits at the midpoint of the strip; for 3.80 and
                         // 5.00 it is drawn at 3.80 + 0.60 = 4.40.
-                        ezEnergyCurrentGapLine.Value = highestNotClosedValue + (currentGap / 2);
-                        ezEnergyCurrentGapLine.Title.Content = currentGapTitle;
+                        speedCurrentGapLine.Value = highestNotClosedValue + (currentGap / 2);
+                        speedCurrentGapLine.Title.Content = currentGapTitle;
 
                         // All four elements are made visible together only after their values and
                         // titles are set.
-                        ezEnergyGapToleranceStrip.Visible = true;
-                        ezEnergyCurrentGapLine.Visible = true;
-                        ezEnergylowestClosedLine.Visible = true;
-                        ezEnergyHighestNotClosedLine.Visible = true;
+                        speedGapToleranceStrip.Visible = true;
+                        speedCurrentGapLine.Visible = true;
+                        speedLowestClosedLine.Visible = true;
+                        speedHighestNotClosedLine.Visible = true;
                     }
                     else
                     {
                         // A lowest closed point exists but no not-closed measurement does, so
                         // there is no gap to draw.
-                        ezEnergyGapToleranceStrip.Visible = false;
-                        ezEnergyCurrentGapLine.Visible = false;
-                        ezEnergylowestClosedLine.Visible = false;
-                        ezEnergyHighestNotClosedLine.Visible = false;
+                        speedGapToleranceStrip.Visible = false;
+                        speedCurrentGapLine.Visible = false;
+                        speedLowestClosedLine.Visible = false;
+                        speedHighestNotClosedLine.Visible = false;
                     }
                 }
                 else
                 {
                     // No lowest closed speed measurement at the selected location, so nothing is
                     // drawn.
-                    ezEnergyGapToleranceStrip.Visible = false;
-                    ezEnergyCurrentGapLine.Visible = false;
-                    ezEnergylowestClosedLine.Visible = false;
-                    ezEnergyHighestNotClosedLine.Visible = false;
+                    speedGapToleranceStrip.Visible = false;
+                    speedCurrentGapLine.Visible = false;
+                    speedLowestClosedLine.Visible = false;
+                    speedHighestNotClosedLine.Visible = false;
                 }
             }
             else
             {
                 // No location is selected, or the speed gap tolerance is not positive.
-                ezEnergyGapToleranceStrip.Visible = false;
-                ezEnergyCurrentGapLine.Visible = false;
-                ezEnergylowestClosedLine.Visible = false;
-                ezEnergyHighestNotClosedLine.Visible = false;
+                speedGapToleranceStrip.Visible = false;
+                speedCurrentGapLine.Visible = false;
+                speedLowestClosedLine.Visible = false;
+                speedHighestNotClosedLine.Visible = false;
             }
         }
 

@@ -186,17 +186,17 @@ namespace Audit {
         internal ChartControl ezSpeedChart;
         internal AxisTitle speedTitle;
         /// <summary>
-        /// Despite its prefix, this strip and the three ezEnergy lines after the speed tolerance
-        /// lines are the speed tab's fields; the energy tab has its own set further down.
+        /// The speed tab's gap strip, tolerance and warning lines, and gap lines; the energy tab
+        /// has its own set further down.
         /// </summary>
-        internal Strip ezEnergyGapToleranceStrip;
+        internal Strip speedGapToleranceStrip;
         internal ConstantLine upperToleranceSpeedLine;
         internal ConstantLine upperWarningSpeedLine;
         internal ConstantLine lowerWarningSpeedLine;
         internal ConstantLine lowerToleranceSpeedLine;
-        internal ConstantLine ezEnergyCurrentGapLine;
-        internal ConstantLine ezEnergyHighestNotClosedLine;
-        internal ConstantLine ezEnergylowestClosedLine;
+        internal ConstantLine speedCurrentGapLine;
+        internal ConstantLine speedHighestNotClosedLine;
+        internal ConstantLine speedLowestClosedLine;
         internal DXTabItem pressureCurveGraphTab;
         /// <summary>
         /// Pressure tab: one colour picker per series, a checkbox for the peak and vacuum lines,
@@ -839,14 +839,14 @@ namespace Audit {
             ezSpeedChart = new ChartControl();
             ezSpeedChart.Legend = CreateChartLegend();
             speedTitle = new AxisTitle();
-            ezEnergyGapToleranceStrip = new Strip();
+            speedGapToleranceStrip = new Strip();
             upperToleranceSpeedLine = new ConstantLine();
             upperWarningSpeedLine = new ConstantLine();
             lowerWarningSpeedLine = new ConstantLine();
             lowerToleranceSpeedLine = new ConstantLine();
-            ezEnergyCurrentGapLine = new ConstantLine();
-            ezEnergyHighestNotClosedLine = new ConstantLine();
-            ezEnergylowestClosedLine = new ConstantLine();
+            speedCurrentGapLine = new ConstantLine();
+            speedHighestNotClosedLine = new ConstantLine();
+            speedLowestClosedLine = new ConstantLine();
 
             pressureCurveGraphTab = new DXTabItem();
             pressureSeries1TextBlock = new TextBlock();
@@ -980,10 +980,10 @@ namespace Audit {
             energyCurveGraphTab.Content = OptionsAbove(new System.Windows.Controls.Grid(), ezenergyEnergyForceChart, averageForceSpeedEditor);
 
             // Diagrams, series, titles and lines of each chart.
-            CreatePointsDiagram(ezSpeedChart, speedTitle, ezEnergyGapToleranceStrip,
+            CreatePointsDiagram(ezSpeedChart, speedTitle, speedGapToleranceStrip,
                 new[] { new PointSeries2D(), new PointSeries2D(), new PointSeries2D(), new PointSeries2D() },
                 upperToleranceSpeedLine, upperWarningSpeedLine, lowerWarningSpeedLine, lowerToleranceSpeedLine,
-                ezEnergyCurrentGapLine, ezEnergyHighestNotClosedLine, ezEnergylowestClosedLine);
+                speedCurrentGapLine, speedHighestNotClosedLine, speedLowestClosedLine);
             CreatePointsDiagram(ezenergyEnergyChart, null, energyGapToleranceStrip,
                 new[] { energyUnclosedSeries, energyClosedSeries, energyAssumedClosedSeries, energyLowestClosedSeries },
                 upperToleranceEnergyLine, upperWarningEnergyLine, lowerWarningEnergyLine, lowerTolerenceEnergyLine,
