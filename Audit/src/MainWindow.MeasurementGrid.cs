@@ -80,11 +80,11 @@ namespace Audit
                     if (e.Value != null)
                     {
                         // ElementAtOrDefault with the grid's list-source index gives null past the
-                        // end of the filtered list. The ?. then leaves test null, so no unit is
+                        // end of the filtered list. The ?. then leaves reading null, so no unit is
                         // added.
                         var measurement = mainViewModel.CompleteMeasurementsViewModel.FilteredMeasurements.ElementAtOrDefault(e.ListSourceIndex);
-                        var test = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualEnergy && m.RawValue == (double)e.Value);
-                        if (test != null)
+                        var reading = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualEnergy && m.RawValue == (double)e.Value);
+                        if (reading != null)
                             e.DisplayText = string.Format("{0:n2} {1}", e.Value, "J");
                     }
 
@@ -98,8 +98,8 @@ namespace Audit
                         // exact equality test with the cell value. The suffix therefore appears
                         // only when the cell holds that converted number; speed below is converted
                         // the same way, energy is compared raw.
-                        var test = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualForce && Converter.ConvertForceUnits(m.RawValue, App.SessionSettings.EnergyForceUnits) == (double)e.Value);
-                        if (test != null)
+                        var reading = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualForce && Converter.ConvertForceUnits(m.RawValue, App.SessionSettings.EnergyForceUnits) == (double)e.Value);
+                        if (reading != null)
                             e.DisplayText = string.Format("{0:n2} {1}", e.Value, Utility.GetUnitAbbrevation(App.SessionSettings.EnergyForceUnits));
                     }
 
@@ -109,8 +109,8 @@ namespace Audit
                     if (e.Value != null)
                     {
                         var measurement = mainViewModel.CompleteMeasurementsViewModel.FilteredMeasurements.ElementAtOrDefault(e.ListSourceIndex);
-                        var test = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualVelocity && Converter.ConvertSpeedUnits(m.RawValue, App.SessionSettings.EnergySpeedUnits) == (double)e.Value);
-                        if (test != null)
+                        var reading = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.ActualVelocity && Converter.ConvertSpeedUnits(m.RawValue, App.SessionSettings.EnergySpeedUnits) == (double)e.Value);
+                        if (reading != null)
                             e.DisplayText = string.Format("{0:n2} {1}", e.Value, Utility.GetUnitAbbrevation(App.SessionSettings.EnergySpeedUnits));
                     }
 
@@ -120,8 +120,8 @@ namespace Audit
                     if (e.Value != null)
                     {
                         var measurement = mainViewModel.CompleteMeasurementsViewModel.FilteredMeasurements.ElementAtOrDefault(e.ListSourceIndex);
-                        var test = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.Angle && m.RawValue == (double)e.Value);
-                        if (test != null)
+                        var reading = measurement?.Measurements.FirstOrDefault(m => "EZ " + m.EZDevice_Type.ToString().Substring(2) + " " + m.EZDevice_Serial.ToString() == e.Column.FieldName.Substring(0, 14) && m.Type == MeasurementType.Angle && m.RawValue == (double)e.Value);
+                        if (reading != null)
                             e.DisplayText = string.Format("{0:n2} {1}", e.Value, "deg");
                     }
 
@@ -194,7 +194,7 @@ namespace Audit
                 {
                     measurementGrid.SelectedItem = e.NewItems[0];
                     Console.WriteLine();
-                    var newMeasurement = (CompleteMeasurement)(e.NewItems[0] as CompleteMeasurement);
+                    var newMeasurement = e.NewItems[0] as CompleteMeasurement;
                     // A measurement set with no readings leaves the tab and columns unchanged. It
                     // also leaves startup set.
                     if(newMeasurement.Measurements.Count == 0) return;
@@ -268,8 +268,8 @@ namespace Audit
                         // own slot in the same sequence. For example, a visible Vehicle column, an
                         // empty speed column and an energy column with data in row 2 end up at
                         // positions 0, hidden and 1.
-                        int handler = 0;
-                        int visibleHandler = 0;
+                        int rowHandle = 0;
+                        int visibleIndex = 0;
                         for(int index = 0; index < measurementGrid.Columns.Count(); index ++)
                         {
                             GridColumn column = measurementGrid.Columns[index];
@@ -281,25 +281,25 @@ namespace Audit
                                 column.Header.ToString() != "IsClosed" && !startup)
                             {
                                 column.Visible = false;
-                                while (measurementGrid.GetRow(handler) != null)
+                                while (measurementGrid.GetRow(rowHandle) != null)
                                 {
-                                    if (measurementGrid.GetRowValueAsync(handler, column.FieldName).Result != null)
+                                    if (measurementGrid.GetRowValueAsync(rowHandle, column.FieldName).Result != null)
                                     {
                                         column.Visible = true;
-                                        column.VisibleIndex = visibleHandler;
-                                        visibleHandler++;
+                                        column.VisibleIndex = visibleIndex;
+                                        visibleIndex++;
                                         break;
                                     }
-                                    handler++;
+                                    rowHandle++;
                                 }
                             }
                             else if (autoupdate && column.Visible)
                             {
-                                column.VisibleIndex = visibleHandler;
-                                visibleHandler++;
+                                column.VisibleIndex = visibleIndex;
+                                visibleIndex++;
                             }
                             // The row scan restarts at handle 0 for each column.
-                            handler = 0;
+                            rowHandle = 0;
                         }
                     }
                     // startup is cleared only after the first added measurement set that has
@@ -315,8 +315,8 @@ namespace Audit
                 // After a removal the same from-scratch pass runs. Columns whose only values were
                 // in the removed rows become hidden, and the remaining visible columns are
                 // renumbered without gaps.
-                int handler = 0;
-                int visibleHandler = 0;
+                int rowHandle = 0;
+                int visibleIndex = 0;
                 for (int index = 0; index < measurementGrid.Columns.Count(); index++)
                 {
                     GridColumn column = measurementGrid.Columns[index];
@@ -328,24 +328,24 @@ namespace Audit
                         column.Header.ToString() != "IsClosed" && !startup)
                     {
                         column.Visible = false;
-                        while (measurementGrid.GetRow(handler) != null)
+                        while (measurementGrid.GetRow(rowHandle) != null)
                         {
-                            if (measurementGrid.GetRowValueAsync(handler, column.FieldName).Result != null)
+                            if (measurementGrid.GetRowValueAsync(rowHandle, column.FieldName).Result != null)
                             {
                                 column.Visible = true;
-                                column.VisibleIndex = visibleHandler;
-                                visibleHandler++;
+                                column.VisibleIndex = visibleIndex;
+                                visibleIndex++;
                                 break;
                             }
-                            handler++;
+                            rowHandle++;
                         }
                     }
                     else if (autoupdate && column.Visible)
                     {
-                        column.VisibleIndex = visibleHandler;
-                        visibleHandler++;
+                        column.VisibleIndex = visibleIndex;
+                        visibleIndex++;
                     }
-                    handler = 0;
+                    rowHandle = 0;
                 }
             }
         }
