@@ -636,14 +636,14 @@ namespace Audit {
         /// </summary>
         private async void ezspeedUpperWarningEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            double upperTolerance = (double) ezspeedUpperWarningToleranceEditor.Value;
+            double newVal = (double) ezspeedUpperWarningToleranceEditor.Value;
             double upperProperTolerance = App.SessionSettings.ActualEzSpeedUpperTolerance;
             double upperProperWarning = App.SessionSettings.ActualEzSpeedUpperWarning;
             double lowerProperWarning = App.SessionSettings.ActualEzSpeedLowerWarning;
             double lowerProperTolerance = App.SessionSettings.ActualEzSpeedLowerTolerance;
-            HandleUpperWarningInput(ref upperTolerance, ref upperProperTolerance, ref upperProperWarning, 
+            HandleUpperWarningInput(ref newVal, ref upperProperTolerance, ref upperProperWarning, 
                 ref lowerProperWarning, ref lowerProperTolerance);
-            ezspeedUpperWarningToleranceEditor.Value = (Decimal) upperTolerance;
+            ezspeedUpperWarningToleranceEditor.Value = (Decimal) newVal;
             App.SessionSettings.ActualEzSpeedUpperTolerance = upperProperTolerance;
             App.SessionSettings.ActualEzSpeedUpperWarning = upperProperWarning;
             App.SessionSettings.ActualEzSpeedLowerWarning = lowerProperWarning;
@@ -664,22 +664,21 @@ namespace Audit {
         }
 
         /// <summary>
-        /// Here the local named upperTolerance holds the lower-warning editor's value.
-        /// HandleLowerWarningInput may adjust it and the other four limits before they are written
-        /// back.
+        /// The lower-warning editor's value goes through HandleLowerWarningInput, which may adjust
+        /// it and the other four limits before they are written back.
         /// </summary>
         private async void ezspeedLowerWarningEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            double upperTolerance = (double) ezspeedLowerWarningToleranceEditor.Value;
+            double newVal = (double) ezspeedLowerWarningToleranceEditor.Value;
             double upperProperTolerance = App.SessionSettings.ActualEzSpeedUpperTolerance;
             double upperProperWarning = App.SessionSettings.ActualEzSpeedUpperWarning;
             double lowerProperWarning = App.SessionSettings.ActualEzSpeedLowerWarning;
             double lowerProperTolerance = App.SessionSettings.ActualEzSpeedLowerTolerance;
-            HandleLowerWarningInput(ref upperTolerance, ref upperProperTolerance, ref upperProperWarning, 
+            HandleLowerWarningInput(ref newVal, ref upperProperTolerance, ref upperProperWarning, 
                 ref lowerProperWarning, ref lowerProperTolerance);
             // The editor is updated before the settings, so it already shows the reconciled value
             // while the devices are being updated.
-            ezspeedLowerWarningToleranceEditor.Value = (Decimal) upperTolerance;
+            ezspeedLowerWarningToleranceEditor.Value = (Decimal) newVal;
             App.SessionSettings.ActualEzSpeedUpperTolerance = upperProperTolerance;
             App.SessionSettings.ActualEzSpeedUpperWarning = upperProperWarning;
             App.SessionSettings.ActualEzSpeedLowerWarning = lowerProperWarning;
@@ -706,14 +705,14 @@ namespace Audit {
         /// </summary>
         private async void ezspeedLowerToleranceEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            double upperTolerance = (double) ezspeedLowerToleranceEditor.Value;
+            double newVal = (double) ezspeedLowerToleranceEditor.Value;
             double upperProperTolerance = App.SessionSettings.ActualEzSpeedUpperTolerance;
             double upperProperWarning = App.SessionSettings.ActualEzSpeedUpperWarning;
             double lowerProperWarning = App.SessionSettings.ActualEzSpeedLowerWarning;
             double lowerProperTolerance = App.SessionSettings.ActualEzSpeedLowerTolerance;
-            HandleLowerToleranceInput(ref upperTolerance, ref upperProperTolerance, ref upperProperWarning, 
+            HandleLowerToleranceInput(ref newVal, ref upperProperTolerance, ref upperProperWarning, 
                 ref lowerProperWarning, ref lowerProperTolerance);
-            ezspeedLowerToleranceEditor.Value = (Decimal) upperTolerance;
+            ezspeedLowerToleranceEditor.Value = (Decimal) newVal;
             App.SessionSettings.ActualEzSpeedUpperTolerance = upperProperTolerance;
             App.SessionSettings.ActualEzSpeedUpperWarning = upperProperWarning;
             App.SessionSettings.ActualEzSpeedLowerWarning = lowerProperWarning;

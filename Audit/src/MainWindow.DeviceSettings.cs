@@ -568,8 +568,8 @@ namespace Audit
                 App.SessionSettings.EnergyUnits = App.SessionSettings.EnergyForceUnits;
             }
 
-            var speed = mainViewModel.Connect.Devices.Where(m => m.Type == DeviceType.Energy);
-            foreach (var item in speed)
+            var energySensors = mainViewModel.Connect.Devices.Where(m => m.Type == DeviceType.Energy);
+            foreach (var item in energySensors)
             {
                 // Every energy device gets the force units, whatever the current energy mode.
                 mainViewModel.Connect.Select(item).SetUnitsOfMeasurement(App.SessionSettings.EnergyForceUnits);
@@ -618,8 +618,8 @@ namespace Audit
                 App.SessionSettings.EnergyUnits = App.SessionSettings.EnergySpeedUnits;
             }
 
-            var speed = mainViewModel.Connect.Devices.Where(m => m.Type == DeviceType.Energy);
-            foreach (var item in speed)
+            var energySensors = mainViewModel.Connect.Devices.Where(m => m.Type == DeviceType.Energy);
+            foreach (var item in energySensors)
             {
                 // Every energy device gets the speed units, whatever the current energy mode.
                 mainViewModel.Connect.Select(item).SetUnitsOfMeasurement(App.SessionSettings.EnergySpeedUnits);
