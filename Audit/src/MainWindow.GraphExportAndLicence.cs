@@ -238,12 +238,10 @@ namespace Audit
         /// for the render, then restores the application theme and navigation. The stream lives
         /// only inside the using block, so the report must be built and previewed before it closes.
         /// </summary>
-        private async void ExportChartPNG(ChartControl SelectedChartTab)
+        private async void ExportChartPNG(ChartControl chart)
         {
             using (Stream stream = new MemoryStream())
             {
-                var chart = SelectedChartTab;
-
                 // The theme is set before rendering so the exported image uses the light look
                 // instead of the on-screen one.
                 ThemeManager.SetThemeName(chart, "Office 2013");
