@@ -638,7 +638,7 @@ namespace Audit
         /// </summary>
         async void SetUiPrivileges()
         {
-            setUiPrivilegesCalls++;
+            lmnop++;
             EnableSplashScreen(true);
 
             // Delay for loading splash screen

@@ -304,7 +304,7 @@ namespace Audit
         private double yAxisRangeMax, yAxisRangeMin;
 
         #region MessageTies to Listeners
-        int setUiPrivilegesCalls = 0;
+        int lmnop = 0;
 
         #endregion
         #endregion
