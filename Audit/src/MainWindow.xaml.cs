@@ -105,7 +105,7 @@ namespace Audit
 
         bool autoupdate = true;
 
-        private IInputElement Temp;
+        private IInputElement lastRefocusedElement;
 
         #endregion
         #region Constructor
@@ -184,7 +184,7 @@ namespace Audit
         #endregion
         #region Methods
 
-        String c = "";
+        String viewMode = "";
         private readonly List<AuditFeature> listLicTypes = new List<AuditFeature>();
         /// <summary>
         /// Handle an audit tool being ready

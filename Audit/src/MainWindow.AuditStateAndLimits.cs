@@ -120,50 +120,50 @@ namespace Audit {
         /// fresh WPF BitmapSource from the resource bitmap's GDI handle, which is then deleted, so
         /// results are not cached between calls.
         /// </summary>
-        private System.Windows.Media.ImageSource FindRightImage(String q)
+        private System.Windows.Media.ImageSource FindRightImage(String locationName)
         {
-            if (q == "Left Front Door")
+            if (locationName == "Left Front Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Left Rear Door")
+            if (locationName == "Left Rear Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Right Front Door")
+            if (locationName == "Right Front Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Right Rear Door")
+            if (locationName == "Right Rear Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightDoor.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Trunk")
+            if (locationName == "Trunk")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.Trunk.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Left Front Window")
+            if (locationName == "Left Front Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontLeftWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (q == "Left Rear Window")
+            if (locationName == "Left Rear Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearLeftWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Right Front Window")
+            if (locationName == "Right Front Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.FrontRightWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Right Rear Window")
+            if (locationName == "Right Rear Window")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.RearRightWindow.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-            if (q == "Default Door")
+            if (locationName == "Default Door")
                 return
                     CreateBitmapSourceFromHBitmap(Properties.Resources.carbutton.GetHbitmap(), IntPtr.Zero,
                         System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
@@ -321,16 +321,16 @@ namespace Audit {
 
         /// <summary>
         /// Called by the energy LostFocus handlers after their device loops to give keyboard focus
-        /// back to the element recorded in the settings tab. Temp holds the last element refocused
-        /// here, so the same element is not refocused on consecutive calls, and a null recording is
-        /// ignored.
+        /// back to the element recorded in the settings tab. lastRefocusedElement holds the last
+        /// element refocused here, so the same element is not refocused on consecutive calls, and a
+        /// null recording is ignored.
         /// </summary>
         private void SetFocusedElement()
         {
             var keyboardFocus = FocusManager.GetFocusedElement(devicesSettingsTab);
-            if (Temp != keyboardFocus && keyboardFocus != null)
+            if (lastRefocusedElement != keyboardFocus && keyboardFocus != null)
             {
-                Temp = keyboardFocus;
+                lastRefocusedElement = keyboardFocus;
                 keyboardFocus.Focus();
             }
         }
@@ -636,14 +636,14 @@ namespace Audit {
         /// </summary>
         private async void ezspeedUpperWarningEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            double upperTolerance = (double) ezspeedUpperWarningToleranceEditor.Value;
+            double newVal = (double) ezspeedUpperWarningToleranceEditor.Value;
             double upperProperTolerance = App.SessionSettings.ActualEzSpeedUpperTolerance;
             double upperProperWarning = App.SessionSettings.ActualEzSpeedUpperWarning;
             double lowerProperWarning = App.SessionSettings.ActualEzSpeedLowerWarning;
             double lowerProperTolerance = App.SessionSettings.ActualEzSpeedLowerTolerance;
-            HandleUpperWarningInput(ref upperTolerance, ref upperProperTolerance, ref upperProperWarning, 
+            HandleUpperWarningInput(ref newVal, ref upperProperTolerance, ref upperProperWarning, 
                 ref lowerProperWarning, ref lowerProperTolerance);
-            ezspeedUpperWarningToleranceEditor.Value = (Decimal) upperTolerance;
+            ezspeedUpperWarningToleranceEditor.Value = (Decimal) newVal;
             App.SessionSettings.ActualEzSpeedUpperTolerance = upperProperTolerance;
             App.SessionSettings.ActualEzSpeedUpperWarning = upperProperWarning;
             App.SessionSettings.ActualEzSpeedLowerWarning = lowerProperWarning;
@@ -664,22 +664,21 @@ namespace Audit {
         }
 
         /// <summary>
-        /// Here the local named upperTolerance holds the lower-warning editor's value.
-        /// HandleLowerWarningInput may adjust it and the other four limits before they are written
-        /// back.
+        /// The lower-warning editor's value goes through HandleLowerWarningInput, which may adjust
+        /// it and the other four limits before they are written back.
         /// </summary>
         private async void ezspeedLowerWarningEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            double upperTolerance = (double) ezspeedLowerWarningToleranceEditor.Value;
+            double newVal = (double) ezspeedLowerWarningToleranceEditor.Value;
             double upperProperTolerance = App.SessionSettings.ActualEzSpeedUpperTolerance;
             double upperProperWarning = App.SessionSettings.ActualEzSpeedUpperWarning;
             double lowerProperWarning = App.SessionSettings.ActualEzSpeedLowerWarning;
             double lowerProperTolerance = App.SessionSettings.ActualEzSpeedLowerTolerance;
-            HandleLowerWarningInput(ref upperTolerance, ref upperProperTolerance, ref upperProperWarning, 
+            HandleLowerWarningInput(ref newVal, ref upperProperTolerance, ref upperProperWarning, 
                 ref lowerProperWarning, ref lowerProperTolerance);
             // The editor is updated before the settings, so it already shows the reconciled value
             // while the devices are being updated.
-            ezspeedLowerWarningToleranceEditor.Value = (Decimal) upperTolerance;
+            ezspeedLowerWarningToleranceEditor.Value = (Decimal) newVal;
             App.SessionSettings.ActualEzSpeedUpperTolerance = upperProperTolerance;
             App.SessionSettings.ActualEzSpeedUpperWarning = upperProperWarning;
             App.SessionSettings.ActualEzSpeedLowerWarning = lowerProperWarning;
@@ -706,14 +705,14 @@ namespace Audit {
         /// </summary>
         private async void ezspeedLowerToleranceEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            double upperTolerance = (double) ezspeedLowerToleranceEditor.Value;
+            double newVal = (double) ezspeedLowerToleranceEditor.Value;
             double upperProperTolerance = App.SessionSettings.ActualEzSpeedUpperTolerance;
             double upperProperWarning = App.SessionSettings.ActualEzSpeedUpperWarning;
             double lowerProperWarning = App.SessionSettings.ActualEzSpeedLowerWarning;
             double lowerProperTolerance = App.SessionSettings.ActualEzSpeedLowerTolerance;
-            HandleLowerToleranceInput(ref upperTolerance, ref upperProperTolerance, ref upperProperWarning, 
+            HandleLowerToleranceInput(ref newVal, ref upperProperTolerance, ref upperProperWarning, 
                 ref lowerProperWarning, ref lowerProperTolerance);
-            ezspeedLowerToleranceEditor.Value = (Decimal) upperTolerance;
+            ezspeedLowerToleranceEditor.Value = (Decimal) newVal;
             App.SessionSettings.ActualEzSpeedUpperTolerance = upperProperTolerance;
             App.SessionSettings.ActualEzSpeedUpperWarning = upperProperWarning;
             App.SessionSettings.ActualEzSpeedLowerWarning = lowerProperWarning;
