@@ -151,7 +151,7 @@ namespace Audit
             mainViewModel.Connect.MeasurementsOnCollectionChanged += mainViewModel.DeviceMeasurements_CollectionChanged;
             mainViewModel.Connect.Error += mainViewModel.ErrorListener;
             mainViewModel.Connect.DataDownloadedReady += mainViewModel.Connect_DownloadDataReady;
-            mainViewModel.Connect.DataDownloaded += mainViewModel.DataDownloadListener_PropertyChanged;
+            mainViewModel.Connect.DataDownloaded += mainViewModel.DataDownloadListener;
             mainViewModel.Connect.DataDownloadedError += mainViewModel.DataDownloadErrorListener;
             mainViewModel.Connect.Ready += Connect_Ready;
             mainViewModel.Connect.SessionEnd += Connect_SessionEnd;

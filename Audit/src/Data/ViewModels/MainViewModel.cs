@@ -115,7 +115,7 @@ namespace Audit.Data.ViewModels
         /// </summary>
         private bool stopdownload = false;
         /// <summary>
-        /// Holds the most recent downloaded curve. DataDownloadListener_PropertyChanged replaces it
+        /// Holds the most recent downloaded curve. DataDownloadListener replaces it
         /// with the event's collection, and DownloadData clears it after appending its points to
         /// the target measurement.
         /// </summary>
@@ -366,7 +366,7 @@ namespace Audit.Data.ViewModels
         /// Called when a device finishes a download. It raises the flag DownloadData polls and
         /// replaces curvevalue with the event's collection instead of copying the points into it.
         /// </summary>
-        public void DataDownloadListener_PropertyChanged(object sender, DownloadDataEventArgs e)
+        public void DataDownloadListener(object sender, DownloadDataEventArgs e)
         {
             isdownloaded = true;
             curvevalue = e.Data;
